@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Management;
+using System.Security.Principal;
+using Game_Save_Syncer.BackgroundJobs.interfaces;
+using Game_Save_Syncer.Properties;
+using GameSaveSyncerCore.DataAccessLayer;
+using GameSaveSyncerCore.Models;
+using Serilog;
+
+namespace Game_Save_Syncer.BackgroundJobs
+{
+    /// <summary>
+    /// Watches for process starts through WMI and backs up a user game's saves when its process
+    /// exits.
+    /// </summary>
+    public sealed class ProcessExitedBackgroundJob : IProcessExitedBackgroundJob
+    {
+        private IBackupBackgroundJob BackupBackgroundJob { get; set; }
+        private IDbRepository dbRepository { get; set; }
+        public System.ComponentModel.BackgroundWorker ProcessExitedBackgroundWorker = new System.ComponentModel.BackgroundWorker();
+
+        private List<Process> processToWatchForStopping = new List<Process>();
+
+        public ProcessExitedBackgroundJob(IBackupBackgroundJob backupBackgroundJob, IDbRepository dbRepo)
+        {
+            this.BackupBackgroundJob = backupBackgroundJob;
+
+            this.ProcessExitedBackgroundWorker.DoWork += processExitedBackgroundWorker;
+            this.dbRepository = dbRepo;
+        }
+
+        private void processExitedBackgroundWorker(object? sender, System.ComponentModel.DoWorkEventArgs e)
+        {
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            {
+                WindowsPrincipal principal = new WindowsPrincipal(identity);
+
+                // The Win32_ProcessStartTrace subscription needs administrator rights, so without
+                // them the watcher is never started.
+                if (principal.IsInRole(WindowsBuiltInRole.Administrator))
+                {
+                    // The watcher is held only in a local variable, and the DoWork method returns
+                    // right after starting it.
+                    var WMIEwatcher = new ManagementEventWatcher("SELECT * FROM Win32_ProcessStartTrace");
+                    WMIEwatcher.EventArrived += new EventArrivedEventHandler(processStartEvent_EventArrived);
+                    WMIEwatcher.Start();
+                }
+                else
+                {
+                    Log.Information("processExitedBackgroundWorker - Not running as admin so will NOT listen for processes on exit");
+                }
+            }
+        }
+
+        void processStartEvent_EventArrived(object sender, EventArrivedEventArgs e)
+        {
+            var processName = "";
+            try
+            {
+                if (e != null && e.NewEvent != null && e.NewEvent.Properties.Count >= 1 && e.NewEvent.Properties["ProcessName"] != null && !string.IsNullOrEmpty(e.NewEvent.Properties["ProcessName"].Value.ToString()))
+                {
+                    processName = e.NewEvent.Properties["ProcessName"].Value.ToString();
+                    // WMI reports names with ".exe", while catalogue process names and
+                    // GetProcessesByName use the name without it. Note that Replace removes ".exe"
+                    // anywhere in the name and is case-sensitive.
+                    processName = ((String)processName).Replace(".exe", "");
+
+                    if (!string.IsNullOrEmpty(processName))
+                    {
+                        // These frequent helper processes are skipped before the database lookup
+                        // runs on every process start.
+                        if (processName == "WMIC" || processName == "conhost" || processName == "cmd" || processName == "msedgewebview2")
+                            return;
+
+                        List<UserGame> usergames = this.dbRepository.GetUserGames();
+                        UserGame processToWatchForObject = usergames.FirstOrDefault(g => !string.IsNullOrEmpty(g.Game.ProcessName) && g.Game.ProcessName == processName);
+
+                        if (processToWatchForObject != null)
+                        {
+                            Log.Information("processStartEvent_EventArrived - Found process to watch for: " + processToWatchForObject.Game.Name);
+
+                            // This takes the first process with the matching name, which may not
+                            // be the instance WMI reported if several are running.
+                            Process processToWatchFor = Process.GetProcessesByName(processName).FirstOrDefault();
+                            if (processToWatchFor != null)
+                            {
+                                // Without EnableRaisingEvents, Process.Exited never fires.
+                                processToWatchFor.EnableRaisingEvents = true;
+                                processToWatchFor.Exited += (s, eArgs) => Process_Exited(s, eArgs, processToWatchForObject);
+
+                                processToWatchForStopping.Add(processToWatchFor);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("processStartEvent_EventArrived - Exception: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Exited runs on a thread-pool thread. The watch list is a plain List with no locking.
+        /// </summary>
+        void Process_Exited(object sender, EventArgs e, UserGame UserGame)
+        {
+            try
+            {
+                if (sender != null)
+                {
+                    if (sender is Process p)
+                    {
+                        if (processToWatchForStopping.Contains(p))
+                        {
+                            Log.Information("Process_Exited - Process " + p.ProcessName + " stopped. Backing up saved data now.");
+                            processToWatchForStopping.Remove(p);
+                        }
+
+                        // The backup runs even if the process was not in the watch list.
+                        // Exceptions are discarded silently.
+                        this.BackupBackgroundJob.BackupSpecifiedGames(new List<UserGame>() { UserGame });
+
+                    }
+
+                }
+            }
+            catch (Exception exc)
+            {
+            }
+            return;
+        }
+
+        public void StartBackgroundWorker()
+        {
+            if (Settings.Default.BackupGamesWhenGamesExits)
+                ProcessExitedBackgroundWorker.RunWorkerAsync();
+        }
+
+        public void StopBackgroundWorker()
+        {
+            // The DoWork handler never checks for cancellation, and the worker is not created with
+            // WorkerSupportsCancellation, so CancelAsync throws InvalidOperationException.
+            ProcessExitedBackgroundWorker.CancelAsync();
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using GameSaveSyncerCore.Models;
+using Serilog;
+using System.Collections.ObjectModel;
+using System.IO;
+
+namespace Game_Save_Syncer.Utilities;
+
+/// <summary>
+/// Stores user-defined backup locations as a JSON array in a fixed file under the local application
+/// data folder.
+/// </summary>
+public static class CustomBackupJSON
+{
+    public static string FileLocation = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\customBackupLocations.json";
+
+    /// <summary>
+    /// Adds the location only when no entry with the same Id exists; an entry with a matching Id is
+    /// left unchanged, and the whole list is rewritten either way.
+    /// </summary>
+    public static void SaveToFile(CustomBackupLocation newCustomBackupLocations)
+    {
+        var currentUserGameOptions = ReadJsonFile();
+        var cmb = currentUserGameOptions.FirstOrDefault(c => c.Id == newCustomBackupLocations.Id);
+        if (cmb != null)
+        {
+            _ = newCustomBackupLocations;
+        }
+        else
+        {
+            currentUserGameOptions.Add(newCustomBackupLocations);
+        }
+
+        // File.CreateText truncates the existing file, so the list read above must be complete
+        // before this point.
+        using (StreamWriter file = File.CreateText(FileLocation))
+        {
+            Newtonsoft.Json.JsonSerializer serializer = new();
+            serializer.Serialize(file, currentUserGameOptions);
+        }
+    }
+
+    /// <summary>
+    /// Overwrites the file with exactly the given collection, so any entry not in it is dropped.
+    /// </summary>
+    public static void SaveToFile(ObservableCollection<CustomBackupLocation> newCustomBackupLocations)
+    {
+        using (StreamWriter file = File.CreateText(FileLocation))
+        {
+            Newtonsoft.Json.JsonSerializer serializer = new();
+            serializer.Serialize(file, newCustomBackupLocations);
+        }
+    }
+
+    /// <summary>
+    /// Returns an empty collection when the file is missing or cannot be read or parsed, so callers
+    /// never see an exception from here.
+    /// </summary>
+    public static ObservableCollection<CustomBackupLocation> ReadJsonFile()
+    {
+        var userGameOptions = new ObservableCollection<CustomBackupLocation>();
+        try
+        {
+            if (!File.Exists(FileLocation))
+            {
+                return userGameOptions;
+            }
+
+            // DeserializeObject returns null for a file holding only "null", and that null is
+            // returned as is.
+            userGameOptions = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<CustomBackupLocation>>(File.ReadAllText(FileLocation));
+        }
+        catch
+        {
+            Log.Error("Failed to read custom backup locations json file.");
+        }
+        return userGameOptions;
+    }
+}
