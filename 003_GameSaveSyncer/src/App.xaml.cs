@@ -107,14 +107,12 @@ namespace Game_Save_Syncer
             MainWindowViewModel mainWindowViewModel = ServiceProvider.GetService<MainWindowViewModel>();
             mainWindowViewModel.CurrentView = ServiceProvider.GetService<HomeViewModel>();
 
-            // The window is sized to 30% of the primary screen, e.g. 1920x1080 gives 576 wide by
-            // 324 tall.
-            MainWindow mainWindow = new MainWindow()
-            {
-                DataContext = ServiceProvider.GetService<MainWindowViewModel>(),
-                Height = (SystemParameters.PrimaryScreenHeight) * 0.3,
-                Width = (SystemParameters.PrimaryScreenWidth) * 0.3
-            };
+            // The window is the container's, which the jobs and view models resolve too. It is sized
+            // to 30% of the primary screen, e.g. 1920x1080 gives 576 wide by 324 tall.
+            MainWindow mainWindow = ServiceProvider.GetService<MainWindow>();
+            mainWindow.DataContext = ServiceProvider.GetService<MainWindowViewModel>();
+            mainWindow.Height = (SystemParameters.PrimaryScreenHeight) * 0.3;
+            mainWindow.Width = (SystemParameters.PrimaryScreenWidth) * 0.3;
             mainWindow.Show();
 
             SettingsViewModel settingsViewModel = ServiceProvider.GetService<SettingsViewModel>();

@@ -11,6 +11,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Game_Save_Syncer.BackgroundJobs.interfaces;
 using System.Threading;
 using System.Diagnostics;
+using System.Windows.Threading;
+using Game_Save_Syncer.Utilities;
 
 namespace Game_Save_Syncer
 {
@@ -75,6 +77,13 @@ namespace Game_Save_Syncer
 
             // This is a static event, so it keeps a reference to this window.
             SystemEvents.SessionEnding += this.SystemEvents_SessionEnding;
+
+            // A job sets the balloon's title, then its text; the text shows it.
+            NotifyIconInstance.Instance.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(NotifyIconInstance.BalloonTipText))
+                    Dispatcher.BeginInvoke(() => ShowNotification(NotifyIconInstance.Instance.BalloonTipTitleText, NotifyIconInstance.Instance.BalloonTipText, NotifyIconInfoType.Info));
+            };
         }
 
         IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
@@ -165,7 +174,9 @@ namespace Game_Save_Syncer
                 StateChecker check = _backupBackgroundJob.IsJobRunning;
                 if (_backupBackgroundJob.IsJobRunning())
                 {
-                    while ((bool)Dispatcher.Invoke(check))
+                    // Below Send priority the dispatcher runs the job's completion while it waits,
+                    // which is what ends IsJobRunning.
+                    while ((bool)Dispatcher.Invoke(check, DispatcherPriority.Background))
                     {
                         Thread.Sleep(15);
                     }
@@ -181,6 +192,16 @@ namespace Game_Save_Syncer
             {
                 this.Hide();
             }
+        }
+
+        /// <summary>
+        /// Shows and activates the window that the tray hid.
+        /// </summary>
+        private void NotifyIcon_Click(object sender, RoutedEventArgs e)
+        {
+            Show();
+            WindowState = WindowState.Normal;
+            Activate();
         }
 
         public void ShowNotification(string title, string message, NotifyIconInfoType infoType)
@@ -203,7 +224,9 @@ namespace Game_Save_Syncer
                     StateChecker check = _backupBackgroundJob.IsJobRunning;
                     if (_backupBackgroundJob.IsJobRunning())
                     {
-                        while ((bool)Dispatcher.Invoke(check))
+                        // Below Send priority the dispatcher runs the job's completion while it
+                        // waits, which is what ends IsJobRunning.
+                        while ((bool)Dispatcher.Invoke(check, DispatcherPriority.Background))
                         {
                             Thread.Sleep(15);
                         }

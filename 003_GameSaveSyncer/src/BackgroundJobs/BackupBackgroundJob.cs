@@ -2,7 +2,6 @@ using Game_Save_Syncer.BackupRestoreActions;
 using GameSaveSyncerCore.DataAccessLayer;
 using GameSaveSyncerCore.Models;
 using Game_Save_Syncer.Utilities;
-using GameSaveSyncerCore.Entities;
 using HandyControl.Controls;
 using HandyControl.Tools.Extension;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Windows;
 using Game_Save_Syncer.BackgroundJobs.interfaces;
@@ -156,8 +156,9 @@ namespace Game_Save_Syncer.BackgroundJobs
             }
             if (onlyGetBackupOnSystemShutdowns)
             {
-                // On shutdown only games that opted in to shutdown backups are kept.
-                gamesToBackup = gamesToBackup.Where(g => g.UserGameOption.BackupOnSystemShutdown == true).ToList();
+                // On shutdown only games that opted in to shutdown backups are kept. The repository
+                // does not store the options, so they are read from their file.
+                gamesToBackup = gamesToBackup.Where(g => UserGameOptionJson.GetUserGameOptions(null, g.Game.Id).BackupOnSystemShutdown == true).ToList();
             }
             backupGames(gamesToBackup);
             backupCustomBackupLocations(onlyGetBackupOnSystemShutdowns);
@@ -382,7 +383,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                     }
                     else
                     {
-                        if (Properties.Settings.Default.BackupOption == Properties.Settings.OptionType.Zip && string.IsNullOrWhiteSpace(customBackupLocation.BackupLocation) || string.IsNullOrEmpty(customBackupLocation.FileOrDirectoryToBackup))
+                        if ((BackupOptions)Properties.Settings.Default.BackupOption == BackupOptions.Local && string.IsNullOrWhiteSpace(customBackupLocation.BackupLocation) || string.IsNullOrEmpty(customBackupLocation.FileOrDirectoryToBackup))
                         {
                             Log.Information($"Not backing up {customBackupLocation.Name} because backup location or backup file directory is null or empty");
                             return;
@@ -393,7 +394,7 @@ namespace Game_Save_Syncer.BackgroundJobs
 
                         // A single file is zipped in memory under its own file name. Any other
                         // type is handed to SaveZipFile as a path.
-                        if (customBackupLocation.BackupType == CustomBackupTypes.Single)
+                        if (customBackupLocation.BackupType == CustomBackupTypes.File)
                         {
                             FileInfo fi = new FileInfo(customBackupLocation.FileOrDirectoryToBackup);
 

@@ -31,6 +31,8 @@ namespace Game_Save_Syncer.BackgroundJobs
         {
             if (Settings.Default.ScheduleBackups)
                 this.StartBackupScheduler();
+            if (Settings.Default.ScheduleRestores)
+                this.StartRestoreScheduler();
         }
 
         /// <summary>

@@ -261,5 +261,32 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 throw e;
             }
         }
+
+        // No storage option uses Dropbox, which has only sign-in.
+        public Task DeleteGameSavesPastThreshold(string directoryToCheck) => throw new NotSupportedException();
+
+        public List<GameSaveInformation> ReadJSONFile(string directory) => throw new NotSupportedException();
+
+        public string CreateDirectory(string directory) => throw new NotSupportedException();
+
+        public void UploadFile(FileInfo file, string destination) => throw new NotSupportedException();
+
+        public object GetLatestBackup(string directory) => throw new NotSupportedException();
+
+        public void RestoreGameSave(object latestBackup, UserGame game) => throw new NotSupportedException();
+
+        public Task SaveJSONFile(object gameSaveInformation, string directory) => throw new NotSupportedException();
+
+        public Task SaveZipFile(string directoryToSave, string destinationDirectory) => throw new NotSupportedException();
+
+        public void DeleteFile(string directory) => throw new NotSupportedException();
+
+        public Task SaveZipFromFileStream(string parentFolderId, Stream memoryStream, string fileName) => throw new NotSupportedException();
+
+        public List<GameBackup> GetGameBackupInfo() => throw new NotSupportedException();
+
+        public void RestoreCustomBackupSave(object latestBackup, CustomBackupLocation customBackup) => throw new NotSupportedException();
+
+        public void Signout() => throw new NotSupportedException();
     }
 }

@@ -28,7 +28,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 FTPSettings ftpSettings = new();
                 directoryToCreate = SwitchBackwardsSlashToForwards(directoryToCreate);
 
-                using (FtpClient ftpClient = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, Unprotect(ftpSettings.FTPPassword, ftpSettings.FTPSalt), ftpSettings.FTPPort))
+                using (FtpClient ftpClient = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt), ftpSettings.FTPPort))
                 {
                     ftpClient.Connect();
 
@@ -64,7 +64,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 FTPSettings ftpSettings = new();
                 directoryToUpload = SwitchBackwardsSlashToForwards(directoryToUpload);
 
-                using (AsyncFtpClient client = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, Unprotect(ftpSettings.FTPPassword, ftpSettings.FTPSalt), ftpSettings.FTPPort))
+                using (AsyncFtpClient client = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt), ftpSettings.FTPPort))
                 {
                     await client.Connect(token);
 
@@ -94,7 +94,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 FTPSettings ftpSettings = new();
                 directoryToUpload = SwitchBackwardsSlashToForwards(directoryToUpload);
 
-                using (AsyncFtpClient ftpClient = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, Unprotect(ftpSettings.FTPPassword, ftpSettings.FTPSalt), 
+                using (AsyncFtpClient ftpClient = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt), 
                     ftpSettings.FTPPort))
                 {
                     await ftpClient.Connect(token);
@@ -128,7 +128,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             directoryToCheck = SwitchBackwardsSlashToForwards(directoryToCheck);
             List<FtpListItem> FtpItems = new List<FtpListItem>();
 
-            using (FtpClient client = new FtpClient(ftpSettings.FTPAddress, ftpSettings.FTPUserName, Unprotect(ftpSettings.FTPPassword, ftpSettings.FTPSalt), ftpSettings.FTPPort))
+            using (FtpClient client = new FtpClient(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt), ftpSettings.FTPPort))
             {
                 client.Connect();
 
@@ -170,7 +170,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             directory = SwitchBackwardsSlashToForwards(directory);
             List<FtpListItem> FtpItems = new List<FtpListItem>();
 
-            using (FtpClient client = new FtpClient(ftpSettings.FTPAddress, ftpSettings.FTPUserName, Unprotect(ftpSettings.FTPPassword, ftpSettings.FTPSalt), ftpSettings.FTPPort))
+            using (FtpClient client = new FtpClient(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt), ftpSettings.FTPPort))
             {
                 client.Connect();
 
@@ -269,7 +269,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
             List<FtpListItem> FtpItems = new List<FtpListItem>();
 
-            using (FtpClient client = new FtpClient(ftpSettings.FTPAddress, ftpSettings.FTPUserName, Unprotect(ftpSettings.FTPPassword, ftpSettings.FTPSalt),
+            using (FtpClient client = new FtpClient(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt),
                 ftpSettings.FTPPort))
             {
                 client.Connect();
@@ -285,7 +285,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             RemoteFolderPath = SwitchBackwardsSlashToForwards(RemoteFolderPath);
             List<FtpListItem> FtpItems = new();
 
-            using (FtpClient client = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, Unprotect(ftpSettings.FTPPassword, ftpSettings.FTPSalt),
+            using (FtpClient client = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt),
                 ftpSettings.FTPPort))
             {
                 client.Connect();

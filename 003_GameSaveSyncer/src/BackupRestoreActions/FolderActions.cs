@@ -211,6 +211,23 @@ namespace Game_Save_Syncer.BackupRestoreActions
             }
         }
 
+        public void DeleteFile(string directory)
+        {
+            File.Delete(directory);
+        }
+
+        public List<GameBackup> GetGameBackupInfo()
+        {
+            return FileAndFolders.GetGameBackupInfo();
+        }
+
+        /// <summary>
+        /// A local folder has nothing to sign out of.
+        /// </summary>
+        public void Signout()
+        {
+        }
+
         public async Task SaveZipFromFileStream(string parentFolderId, Stream memoryStream, string fileName)
         {
             using (var fileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write))

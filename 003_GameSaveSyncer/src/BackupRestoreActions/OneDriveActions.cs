@@ -1,7 +1,6 @@
 using GameSaveSyncerCore.Models;
 using HandyControl.Controls;
 using HtmlAgilityPack;
-using Microsoft.Graph;
 using Microsoft.OneDrive.Sdk;
 using Microsoft.OneDrive.Sdk.Authentication;
 using Newtonsoft.Json;

@@ -1,10 +1,3 @@
-using Game_Save_Syncer.Actions.FolderActions;
-using Game_Save_Syncer.Actions.GoogleDrive;
-using Game_Save_Syncer.Actions.OneDrive;
-using Game_Save_Syncer.CustomBackups;
-using Game_Save_Syncer.DbContext;
-using Game_Save_Syncer.Games.Scans;
-using Game_Save_Syncer.Saves.RestoreToPC;
 using Game_Save_Syncer.Utilities;
 using Game_Save_Syncer;
 using GameSaveSyncerCore.Models;
@@ -216,7 +209,9 @@ public sealed class ProtocolOperations : IProtocolOperations
         switch (protocol)
         {
             case BackupOptions.Local:
-                await FolderActions.SaveZipFile(directoryToSave, destinationDirectory);
+                // Game backups pass the zip's full path as the destination; custom backups pass
+                // their folder, with the zip's full path as its name.
+                await FolderActions.SaveZipFile(directoryToSave, Directory.Exists(destinationDirectory) ? zipName : destinationDirectory);
                 break;
             case BackupOptions.FTP:
                 using (var memoryStream = new MemoryStream())

@@ -11,9 +11,12 @@ using System.Threading.Tasks;
 
 namespace Game_Save_Syncer.GameSaveSyncerRestAPI
 {
-    public static class GameSaveSyncerRestAPIController
+    public static partial class GameSaveSyncerRestAPIController
     {
-        private static string baseUrl = "http://gamesavesyncerrestapi.example";
+        /// <summary>
+        /// The server's address, read from the user settings at each call.
+        /// </summary>
+        private static string baseUrl => Properties.Settings.Default.GameSaveSyncerServerUrl;
         private static string GameUrl = "/Games/";
         private static string LicenseUrl = "/License/";
 

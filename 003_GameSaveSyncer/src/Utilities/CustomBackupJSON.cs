@@ -14,8 +14,8 @@ public static class CustomBackupJSON
     public static string FileLocation = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\customBackupLocations.json";
 
     /// <summary>
-    /// Adds the location only when no entry with the same Id exists; an entry with a matching Id is
-    /// left unchanged, and the whole list is rewritten either way.
+    /// Replaces the entry with the same Id, or adds the location when there is none; the whole list
+    /// is rewritten either way.
     /// </summary>
     public static void SaveToFile(CustomBackupLocation newCustomBackupLocations)
     {
@@ -23,7 +23,7 @@ public static class CustomBackupJSON
         var cmb = currentUserGameOptions.FirstOrDefault(c => c.Id == newCustomBackupLocations.Id);
         if (cmb != null)
         {
-            _ = newCustomBackupLocations;
+            currentUserGameOptions[currentUserGameOptions.IndexOf(cmb)] = newCustomBackupLocations;
         }
         else
         {

@@ -1,8 +1,6 @@
 using Game_Save_Syncer.BackgroundJobs.interfaces;
 using Game_Save_Syncer.Utilities;
 using GameSaveSyncerCore.DataAccessLayer;
-using GameSaveSyncerCore.DataAccessLayer.Repositories;
-using GameSaveSyncerCore.Interfaces;
 using GameSaveSyncerCore.Models;
 using HandyControl.Controls;
 using Microsoft.Extensions.DependencyInjection;

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Windows.Input;
-using MessageBox = HandyControl.Controls.MessageBox;
 
 namespace Game_Save_Syncer.ViewModels
 {

@@ -1,5 +1,4 @@
 using FluentFTP;
-using Game_Save_Syncer.Models;
 using Game_Save_Syncer.Utilities;
 using GameSaveSyncerCore.Models;
 using HandyControl.Controls;
@@ -146,6 +145,7 @@ namespace Game_Save_Syncer.ViewModels
             if (string.IsNullOrEmpty(ftpSalt))
             {
                 string salt = Guid.NewGuid().ToString();
+                ftpSalt = salt;
                 Properties.Settings.Default.FTPSalt = salt;
                 Properties.Settings.Default.Save();
             } else  if (!string.IsNullOrWhiteSpace(ftpPassword))
@@ -163,8 +163,8 @@ namespace Game_Save_Syncer.ViewModels
         }
 
         /// <summary>
-        /// Connects with the stored password, not the one in the box, so a newly typed password is
-        /// saved only after the stored one still connects.
+        /// Connects with the password in the box, which holds the stored one until the user types
+        /// another; a new password is saved only once it connects.
         /// </summary>
         private void TestFTPConnection()
         {
@@ -173,13 +173,13 @@ namespace Game_Save_Syncer.ViewModels
             {
 
 
-                using (FtpClient ftpClient = new FtpClient(FTPAddress, FTPUserName, ftpPassword.Unprotect(ftpSalt), FTPPort))
+                using (FtpClient ftpClient = new FtpClient(FTPAddress, FTPUserName, FTPPasswordBox.Password, FTPPort))
                 {
                     ftpClient.Connect();
                     if (ftpClient.IsConnected)
                     {
                         // Only update password if new data has been entered.
-                        if (!string.IsNullOrWhiteSpace(FTPPasswordBox.Password) && !FTPPasswordBox.Password.Equals(ftpPassword.Unprotect(ftpSalt)))
+                        if (!string.IsNullOrWhiteSpace(FTPPasswordBox.Password) && (string.IsNullOrEmpty(ftpPassword) || !FTPPasswordBox.Password.Equals(ftpPassword.Unprotect(ftpSalt))))
                         {
                             string cipher = FTPPasswordBox.Password.Protect(ftpSalt);
                             Properties.Settings.Default.FTPPassword = cipher;

@@ -168,6 +168,13 @@ namespace Game_Save_Syncer.ViewModels
             // by the repository.
             game.GameSaveLocations = new List<GameSaveLocation>();
             game.GameSaveLocations.Add(gameSave);
+
+            UserGame userGame = dbRepository.GetUserGames().FirstOrDefault(u => u.GameId == game.Id && u.SaveLocationId == gameSave.Id);
+            if (userGame != null)
+            {
+                userGame.Game = game;
+                restoreGamesBackgroundJob.RestoreSpecificGames(new List<UserGame> { userGame });
+            }
         }
     }
 }

@@ -20,7 +20,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Mvvm;
-using GetDisplay = Game_Save_Syncer.Utilities.GetDisplay;
 
 namespace Game_Save_Syncer.ViewModels;
 

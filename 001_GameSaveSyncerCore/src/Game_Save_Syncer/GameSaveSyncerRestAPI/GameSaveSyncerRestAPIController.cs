@@ -18,10 +18,8 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
     /// This calls the GameSaveSyncer REST API that connects to SQLite and pulls the needed data.
     /// </para>
     /// </summary>
-    public static class GameSaveSyncerRestAPIController
+    public static partial class GameSaveSyncerRestAPIController
     {
-        private static readonly string baseUrl = "http://192.168.1.211/Games/";
-
         /// <summary>
         /// Returns the game the server sends back, or null when the status is not a success or any
         /// exception is thrown; callers must treat null as "not added".
@@ -31,9 +29,9 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
             Game? query = null;
             try
             {
-                // The endpoint name is appended to baseUrl, which ends in a slash, so the final
-                // path is "/Games/AddNewGame".
-                var url = baseUrl + "AddNewGame";
+                // The endpoint name is appended to baseUrl and GameUrl, so the final path is
+                // "/Games/AddNewGame".
+                var url = baseUrl + GameUrl + "AddNewGame";
                 var client = new HttpClient();
                 client.BaseAddress = new Uri(url);
                 // A one minute limit, so an unreachable server makes the await throw and lands in

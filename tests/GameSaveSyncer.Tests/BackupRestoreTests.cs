@@ -1,0 +1,157 @@
+using System.IO.Compression;
+using System.Reflection;
+using Microsoft.OneDrive.Sdk;
+using Microsoft.OneDrive.Sdk.Authentication;
+using Game_Save_Syncer.BackgroundJobs;
+using Game_Save_Syncer.BackupRestoreActions;
+using Game_Save_Syncer.Properties;
+using Game_Save_Syncer.Utilities;
+using GameSaveSyncerCore.DataAccessLayer;
+using GameSaveSyncerCore.Models;
+using Xunit;
+
+namespace GameSaveSyncer.Tests
+{
+    public class BackupRestoreTests
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("gss-").FullName;
+
+        public BackupRestoreTests()
+        {
+            Settings.Default.BackupOption = (int)BackupOptions.Local;
+            Settings.Default.BackupLocation = Path.Combine(_folder, "backups");
+            Settings.Default.OnlyKeepANumberOfBackups = false;
+            UserGameOptionJson.FileLocation = Path.Combine(_folder, "userGameOptions.json");
+            CustomBackupJSON.FileLocation = Path.Combine(_folder, "customBackupLocations.json");
+        }
+
+        private string Folder(string name, params (string file, string text)[] files)
+        {
+            var path = Directory.CreateDirectory(Path.Combine(_folder, name)).FullName;
+            foreach (var (file, text) in files)
+                File.WriteAllText(Path.Combine(path, file), text);
+            return path;
+        }
+
+        private static UserGame UserGame(string saveLocation) => new UserGame
+        {
+            GameId = 3,
+            Game = new Game { Id = 3, Name = "Alpha: Beta" },
+            SaveLocationId = 7,
+            GameSaveLocation = new GameSaveLocation { Id = 7, GameID = 3, SaveLocation = saveLocation },
+            UserExactSaveLocation = saveLocation
+        };
+
+        [Fact]
+        public void LocalBackupWritesTheZipAndKeepsOnlyTheNewestBackups()
+        {
+            var operations = new ProtocolOperations(new FolderActions(), null, null);
+            var save = Folder("save", ("slot1.sav", "one"));
+
+            operations.GetBackupGameDirectoryInformationForGameBackups(UserGame(save), "now", out _, out _, out var zipPath);
+            operations.SaveZipFile(save, zipPath, "now.zip").Wait();
+            Assert.Equal("one", new StreamReader(ZipFile.OpenRead(zipPath).GetEntry("slot1.sav")!.Open()).ReadToEnd());
+
+            var backups = Folder("kept");
+            for (int i = 0; i < 4; i++)
+            {
+                var zip = Path.Combine(backups, $"b{i}.zip");
+                operations.SaveZipFile(save, zip, $"b{i}.zip").Wait();
+                File.SetLastWriteTimeUtc(zip, new DateTime(2020, 1, 1).AddDays(i));
+            }
+            Settings.Default.BackupFoldersToKeep = 2;
+            operations.DeleteGameSavesPastThreshold(backups).Wait();
+            Assert.Equal(4, Directory.GetFiles(backups).Length);
+
+            Settings.Default.OnlyKeepANumberOfBackups = true;
+            operations.DeleteGameSavesPastThreshold(backups).Wait();
+            Assert.Equal(new[] { "b2.zip", "b3.zip" }, Directory.GetFiles(backups).Select(Path.GetFileName).Order());
+        }
+
+        [Fact]
+        public void LocalRestorePutsTheLatestZipIntoTheSaveFolderButNotAnOlderOneOverFiles()
+        {
+            var operations = new ProtocolOperations(new FolderActions(), null, null);
+            // A relative save folder: the restore resolves it as a template, which turns '/' into '\'.
+            var save = "Saves\\Alpha";
+            Directory.CreateDirectory(save);
+            var userGame = UserGame(save);
+            var backupFolder = operations.GetGameNameOfFolderOrZipWithSaveId(userGame);
+            Directory.CreateDirectory(backupFolder);
+            var zip = Path.Combine(backupFolder, "first.zip");
+            operations.SaveZipFile(Folder("backup1", ("slot1.sav", "backed up")), zip, "first.zip").Wait();
+
+            operations.RestoreLatestGameBackup(operations.LastGameSaveBackup(backupFolder, userGame.Game.Name), userGame);
+            Assert.Equal("backed up", File.ReadAllText(Path.Combine(save, "slot1.sav")));
+            Assert.NotNull(UserGameOptionJson.GetUserGameOptions(null, 3).LastTimeBackupWasRestoredInUTC);
+
+            File.WriteAllText(Path.Combine(save, "slot1.sav"), "played");
+            File.SetLastWriteTimeUtc(Path.Combine(save, "slot1.sav"), new DateTime(2000, 1, 1));
+            File.Delete(zip);
+            var older = Path.Combine(backupFolder, "older.zip");
+            operations.SaveZipFile(Folder("backup2", ("slot1.sav", "older backup")), older, "older.zip").Wait();
+            File.SetLastWriteTimeUtc(older, new DateTime(2001, 1, 1));
+
+            operations.RestoreLatestGameBackup(operations.LastGameSaveBackup(backupFolder, userGame.Game.Name), userGame);
+            Assert.Equal("played", File.ReadAllText(Path.Combine(save, "slot1.sav")));
+        }
+
+        [Fact]
+        public void CustomBackupOfAFolderIsZippedIntoItsBackupLocation()
+        {
+            var operations = new ProtocolOperations(new FolderActions(), null, null);
+            var store = Folder("store");
+            var customBackup = new CustomBackupLocation { Name = "Docs", FileOrDirectoryToBackup = Folder("docs", ("a.txt", "A")), BackupLocation = store };
+
+            new BackupBackgroundJob(null, operations).backupCustomBackupLocations(false, new List<CustomBackupLocation> { customBackup });
+
+            // The zip's path is the backup location joined with a backslash.
+            var zip = Assert.Single(Directory.GetFiles(Path.GetDirectoryName(store + "\\backup.zip")!), f => f.StartsWith(store + "\\") && f.EndsWith(".zip"));
+            Assert.Equal("A", new StreamReader(ZipFile.OpenRead(zip).GetEntry("a.txt")!.Open()).ReadToEnd());
+        }
+
+        [Fact]
+        public void CustomBackupRestoresItsLatestZipAndAnEditIsKept()
+        {
+            var operations = new ProtocolOperations(new FolderActions(), null, null);
+            var backups = Folder("custom");
+            ZipFile.CreateFromDirectory(Folder("v1", ("notes.txt", "old")), Path.Combine(backups, "v1.zip"));
+            File.SetLastWriteTimeUtc(Path.Combine(backups, "v1.zip"), new DateTime(2020, 1, 1));
+            ZipFile.CreateFromDirectory(Folder("v2", ("notes.txt", "new")), Path.Combine(backups, "v2.zip"));
+            var target = Folder("target");
+            var customBackup = new CustomBackupLocation { Name = "Notes", BackupLocation = backups, FileOrDirectoryToBackup = target };
+
+            new RestoreGamesBackgroundJob(null, operations).RestoreCustomBackup(new List<CustomBackupLocation> { customBackup });
+            Assert.Equal("new", File.ReadAllText(Path.Combine(target, "notes.txt")));
+
+            CustomBackupJSON.SaveToFile(customBackup);
+            CustomBackupJSON.SaveToFile(new CustomBackupLocation { Id = customBackup.Id, Name = "Renamed", BackupLocation = backups, FileOrDirectoryToBackup = target });
+            Assert.Equal("Renamed", Assert.Single(CustomBackupJSON.ReadJsonFile()).Name);
+        }
+
+        [Fact]
+        public async Task OneDriveStoresAndRestoresThroughTheDriveClient()
+        {
+            Settings.Default.BackupOption = (int)BackupOptions.OneDrive;
+            Settings.Default.BackupLocation = "Game Save Syncer";
+            // Authenticate also updates the settings page through App, which needs WPF, so the test
+            // hands the signed-in client to OneDriveActions as Authenticate does.
+            var oneDrive = new OneDriveActions();
+            var signIn = new MsaAuthenticationProvider("client", "https://login.live.com/oauth20_desktop.srf", new[] { "onedrive.readwrite" });
+            await signIn.AuthenticateUserAsync(null);
+            typeof(OneDriveActions).GetField("oneDriveClient", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(oneDrive, new OneDriveClient("https://api.onedrive.com/v1.0", signIn));
+            var operations = new ProtocolOperations(new FolderActions(), null, oneDrive);
+            var userGame = UserGame(Folder("onedrive-save"));
+
+            operations.GetBackupGameDirectoryInformationForGameBackups(userGame, "now", out var gameFolder, out var saveFolder, out var zipFolder);
+            Assert.Equal(saveFolder, zipFolder);
+            Assert.NotEqual(gameFolder, saveFolder);
+            await operations.SaveZipFile(Folder("onedrive-source", ("slot1.sav", "cloud")), zipFolder, "now.zip");
+
+            var latest = operations.LastGameSaveBackup(operations.GetGameNameOfFolderOrZipWithSaveId(userGame), userGame.Game.Name);
+            Assert.NotNull(latest);
+            operations.RestoreLatestGameBackup(latest, userGame);
+            Assert.Equal("cloud", File.ReadAllText(Path.Combine(userGame.UserExactSaveLocation, "slot1.sav")));
+        }
+    }
+}

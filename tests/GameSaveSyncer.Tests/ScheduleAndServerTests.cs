@@ -1,0 +1,64 @@
+using Game_Save_Syncer.BackgroundJobs;
+using Game_Save_Syncer.GameSaveSyncerRestAPI;
+using Game_Save_Syncer.Properties;
+using Game_Save_Syncer.Utilities;
+using GameSaveSyncerCore.Models;
+using Quartz;
+using Quartz.Impl;
+using Xunit;
+
+namespace GameSaveSyncer.Tests
+{
+    public class ScheduleAndServerTests
+    {
+        [Fact]
+        public async Task BackupScheduleUsesTheGivenExpressionAndABlankOneSchedulesNothing()
+        {
+            Settings.Default.ScheduleBackups = false;
+            Settings.Default.ScheduleRestores = false;
+            Settings.Default.CronJobScheduleString = "";
+            var cronRunner = new CronRunnerBackgroundJob();
+            await cronRunner.StartBackupScheduler();
+            var scheduler = await new StdSchedulerFactory().GetScheduler();
+            var jobKey = new JobKey("QuartzBackupBackgroundJob", "QuartzBackgroundJobGroup");
+            try
+            {
+                Assert.False(await scheduler.CheckExists(jobKey));
+
+                await cronRunner.AddBackupCronJob("0 0 12 * * ?");
+
+                var trigger = Assert.IsAssignableFrom<ICronTrigger>(Assert.Single(await scheduler.GetTriggersOfJob(jobKey)));
+                Assert.Equal("0 0 12 * * ?", trigger.CronExpressionString);
+            }
+            finally
+            {
+                await cronRunner.ShutdownScheduler();
+            }
+        }
+
+        [Fact]
+        public void ServerStandInStoresAGameAndRefusesEveryKey()
+        {
+            using var server = new ServerProcess();
+            Settings.Default.GameSaveSyncerServerUrl = server.BaseUrl;
+
+            var added = GameSaveSyncerRestAPIController.AddGame(new Game
+            {
+                Name = "Served Game",
+                GameSaveLocations = { new GameSaveLocation { SaveLocation = "%APPDATA%\\Served", Platform = Platform.Windows }, new GameSaveLocation { SaveLocation = "%LOCALAPPDATA%\\Served", Platform = Platform.WindowsPcSteam } }
+            }).Result;
+            Assert.NotEqual(0, added!.Id);
+
+            var game = Assert.Single(GameSaveSyncerRestAPIController.GetWindowsGames(DateTime.MinValue, "").Result);
+            Assert.Equal(added.Id, game.Id);
+            Assert.Equal(new[] { "%APPDATA%\\Served", "%LOCALAPPDATA%\\Served" }, game.GameSaveLocations.Select(l => l.SaveLocation).Order());
+            Assert.All(game.GameSaveLocations, l => Assert.Equal(game.Id, l.GameID));
+
+            Assert.Empty(GameSaveSyncerRestAPIController.GetWindowsGames(DateTime.MinValue, "SOME-KEY").Result);
+            Settings.Default.License = "SOME-KEY";
+            LicenseStatus.CheckLicense();
+            Assert.Null(LicenseStatus.MyLicense);
+            Settings.Default.License = "";
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System.Runtime.CompilerServices;
+using Game_Save_Syncer.BackgroundJobs.interfaces;
+using Xunit;
+
+// The program keeps its settings and JSON stores in statics, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GameSaveSyncer.Tests
+{
+    /// <summary>
+    /// Gives the tests their own user folders and working folder before any of the program's
+    /// statics read them.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static string Root { get; } = Directory.CreateTempSubdirectory("gss-tests-").FullName;
+
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            Environment.SetEnvironmentVariable("ONEDRIVE_STANDIN_ROOT", Path.Combine(Root, "onedrive"));
+            // GetFolderPath gives "" for a folder that does not exist.
+            Directory.CreateDirectory(Path.Combine(Root, "data"));
+            Directory.CreateDirectory(Path.Combine(Root, "work"));
+            // The program's Windows paths are names with backslashes here; relative ones land in
+            // this folder.
+            Directory.SetCurrentDirectory(Path.Combine(Root, "work"));
+        }
+
+        /// <summary>
+        /// The program's local application data folder, as its templates resolve it.
+        /// </summary>
+        public static string LocalAppData => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+
+        /// <summary>
+        /// Waits for a background job's completion event.
+        /// </summary>
+        public static void WaitFor(IBackgroundJob job, Action start)
+        {
+            using var done = new ManualResetEventSlim();
+            EventHandler completed = (_, _) => done.Set();
+            job.BackgroundJobCompletedEventHandler += completed;
+            try
+            {
+                start();
+                Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "the job did not finish");
+            }
+            finally
+            {
+                job.BackgroundJobCompletedEventHandler -= completed;
+            }
+        }
+    }
+}
