@@ -43,33 +43,33 @@ namespace GameSaveSyncer.Tests
         };
 
         [Fact]
-        public void LocalBackupWritesTheZipAndKeepsOnlyTheNewestBackups()
+        public async Task LocalBackupWritesTheZipAndKeepsOnlyTheNewestBackups()
         {
             var operations = new ProtocolOperations(new FolderActions(), null, null);
             var save = Folder("save", ("slot1.sav", "one"));
 
             operations.GetBackupGameDirectoryInformationForGameBackups(UserGame(save), "now", out _, out _, out var zipPath);
-            operations.SaveZipFile(save, zipPath, "now.zip").Wait();
+            await operations.SaveZipFile(save, zipPath, "now.zip");
             Assert.Equal("one", new StreamReader(ZipFile.OpenRead(zipPath).GetEntry("slot1.sav")!.Open()).ReadToEnd());
 
             var backups = Folder("kept");
             for (int i = 0; i < 4; i++)
             {
                 var zip = Path.Combine(backups, $"b{i}.zip");
-                operations.SaveZipFile(save, zip, $"b{i}.zip").Wait();
+                await operations.SaveZipFile(save, zip, $"b{i}.zip");
                 File.SetLastWriteTimeUtc(zip, new DateTime(2020, 1, 1).AddDays(i));
             }
             Settings.Default.BackupFoldersToKeep = 2;
-            operations.DeleteGameSavesPastThreshold(backups).Wait();
+            await operations.DeleteGameSavesPastThreshold(backups);
             Assert.Equal(4, Directory.GetFiles(backups).Length);
 
             Settings.Default.OnlyKeepANumberOfBackups = true;
-            operations.DeleteGameSavesPastThreshold(backups).Wait();
+            await operations.DeleteGameSavesPastThreshold(backups);
             Assert.Equal(new[] { "b2.zip", "b3.zip" }, Directory.GetFiles(backups).Select(Path.GetFileName).Order());
         }
 
         [Fact]
-        public void LocalRestorePutsTheLatestZipIntoTheSaveFolderButNotAnOlderOneOverFiles()
+        public async Task LocalRestorePutsTheLatestZipIntoTheSaveFolderButNotAnOlderOneOverFiles()
         {
             var operations = new ProtocolOperations(new FolderActions(), null, null);
             // A relative save folder: the restore resolves it as a template, which turns '/' into '\'.
@@ -79,7 +79,7 @@ namespace GameSaveSyncer.Tests
             var backupFolder = operations.GetGameNameOfFolderOrZipWithSaveId(userGame);
             Directory.CreateDirectory(backupFolder);
             var zip = Path.Combine(backupFolder, "first.zip");
-            operations.SaveZipFile(Folder("backup1", ("slot1.sav", "backed up")), zip, "first.zip").Wait();
+            await operations.SaveZipFile(Folder("backup1", ("slot1.sav", "backed up")), zip, "first.zip");
 
             operations.RestoreLatestGameBackup(operations.LastGameSaveBackup(backupFolder, userGame.Game.Name), userGame);
             Assert.Equal("backed up", File.ReadAllText(Path.Combine(save, "slot1.sav")));
@@ -89,7 +89,7 @@ namespace GameSaveSyncer.Tests
             File.SetLastWriteTimeUtc(Path.Combine(save, "slot1.sav"), new DateTime(2000, 1, 1));
             File.Delete(zip);
             var older = Path.Combine(backupFolder, "older.zip");
-            operations.SaveZipFile(Folder("backup2", ("slot1.sav", "older backup")), older, "older.zip").Wait();
+            await operations.SaveZipFile(Folder("backup2", ("slot1.sav", "older backup")), older, "older.zip");
             File.SetLastWriteTimeUtc(older, new DateTime(2001, 1, 1));
 
             operations.RestoreLatestGameBackup(operations.LastGameSaveBackup(backupFolder, userGame.Game.Name), userGame);

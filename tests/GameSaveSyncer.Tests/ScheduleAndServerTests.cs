@@ -37,24 +37,24 @@ namespace GameSaveSyncer.Tests
         }
 
         [Fact]
-        public void ServerStandInStoresAGameAndRefusesEveryKey()
+        public async Task ServerStandInStoresAGameAndRefusesEveryKey()
         {
             using var server = new ServerProcess();
             Settings.Default.GameSaveSyncerServerUrl = server.BaseUrl;
 
-            var added = GameSaveSyncerRestAPIController.AddGame(new Game
+            var added = await GameSaveSyncerRestAPIController.AddGame(new Game
             {
                 Name = "Served Game",
                 GameSaveLocations = { new GameSaveLocation { SaveLocation = "%APPDATA%\\Served", Platform = Platform.Windows }, new GameSaveLocation { SaveLocation = "%LOCALAPPDATA%\\Served", Platform = Platform.WindowsPcSteam } }
-            }).Result;
+            });
             Assert.NotEqual(0, added!.Id);
 
-            var game = Assert.Single(GameSaveSyncerRestAPIController.GetWindowsGames(DateTime.MinValue, "").Result);
+            var game = Assert.Single(await GameSaveSyncerRestAPIController.GetWindowsGames(DateTime.MinValue, ""));
             Assert.Equal(added.Id, game.Id);
             Assert.Equal(new[] { "%APPDATA%\\Served", "%LOCALAPPDATA%\\Served" }, game.GameSaveLocations.Select(l => l.SaveLocation).Order());
             Assert.All(game.GameSaveLocations, l => Assert.Equal(game.Id, l.GameID));
 
-            Assert.Empty(GameSaveSyncerRestAPIController.GetWindowsGames(DateTime.MinValue, "SOME-KEY").Result);
+            Assert.Empty(await GameSaveSyncerRestAPIController.GetWindowsGames(DateTime.MinValue, "SOME-KEY"));
             Settings.Default.License = "SOME-KEY";
             LicenseStatus.CheckLicense();
             Assert.Null(LicenseStatus.MyLicense);
