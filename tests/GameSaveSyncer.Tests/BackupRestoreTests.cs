@@ -97,6 +97,25 @@ namespace GameSaveSyncer.Tests
         }
 
         [Fact]
+        public void BackupSizesGiveEachSaveItsTotalSizeAndLastBackup()
+        {
+            var saveFolder = Directory.CreateDirectory(Path.Combine(Settings.Default.BackupLocation, "Alpha_ Beta", "7")).FullName;
+            File.WriteAllBytes(Path.Combine(saveFolder, "old.zip"), new byte[1500]);
+            File.WriteAllBytes(Path.Combine(saveFolder, "new.zip"), new byte[1500]);
+            File.WriteAllText(Path.Combine(saveFolder, "GameSaveOptions.json"), "[]");
+            File.SetLastWriteTime(Path.Combine(saveFolder, "old.zip"), new DateTime(2020, 1, 1));
+            File.SetLastWriteTime(Path.Combine(saveFolder, "new.zip"), new DateTime(2021, 1, 1));
+            File.SetLastWriteTime(Path.Combine(saveFolder, "GameSaveOptions.json"), new DateTime(2022, 1, 1));
+
+            var backup = Assert.Single(new ProtocolOperations(new FolderActions(), null, null).GetGameBackupInfo());
+
+            Assert.Equal(("Alpha: Beta", 7), (backup.GameName, backup.SaveId));
+            Assert.Equal(3002, backup.TotalSize);
+            Assert.Equal("2 KB", backup.TotalSizeString);
+            Assert.Equal(new DateTime(2021, 1, 1), backup.LastBackup);
+        }
+
+        [Fact]
         public void CustomBackupOfAFolderIsZippedIntoItsBackupLocation()
         {
             var operations = new ProtocolOperations(new FolderActions(), null, null);
