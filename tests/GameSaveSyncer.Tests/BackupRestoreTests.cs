@@ -14,7 +14,7 @@ namespace GameSaveSyncer.Tests
 {
     public class BackupRestoreTests
     {
-        private readonly string _folder = Directory.CreateTempSubdirectory("gss-").FullName;
+        private readonly string _folder = TestEnvironment.NewFolder();
 
         public BackupRestoreTests()
         {

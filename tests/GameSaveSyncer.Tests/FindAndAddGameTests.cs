@@ -13,7 +13,7 @@ namespace GameSaveSyncer.Tests
 {
     public class FindAndAddGameTests : IDisposable
     {
-        private readonly string _folder = Directory.CreateTempSubdirectory("gss-").FullName;
+        private readonly string _folder = TestEnvironment.NewFolder();
         private readonly LiteDbRepository _repository;
         private readonly FindGamesBackgroundJob _findGames;
 

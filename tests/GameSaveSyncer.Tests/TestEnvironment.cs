@@ -27,7 +27,13 @@ namespace GameSaveSyncer.Tests
             // The program's Windows paths are names with backslashes here; relative ones land in
             // this folder.
             Directory.SetCurrentDirectory(Path.Combine(Root, "work"));
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
         }
+
+        /// <summary>
+        /// A new folder of a test's own, removed with the rest at the end.
+        /// </summary>
+        public static string NewFolder() => Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>
         /// The program's local application data folder, as its templates resolve it.
