@@ -8,30 +8,11 @@ namespace Prism.Commands
     /// <summary>
     /// A command that runs an action and ignores the parameter.
     /// </summary>
-    public class DelegateCommand : ICommand
+    public class DelegateCommand : DelegateCommand<object>
     {
-        private readonly Action executeMethod;
-
-        public DelegateCommand(Action executeMethod)
+        public DelegateCommand(Action executeMethod) : base(_ => executeMethod())
         {
-            this.executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-        }
-
-        // Never raised: CanExecute is always true.
-        public event EventHandler CanExecuteChanged
-        {
-            add { }
-            remove { }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            executeMethod();
+            ArgumentNullException.ThrowIfNull(executeMethod);
         }
     }
 
