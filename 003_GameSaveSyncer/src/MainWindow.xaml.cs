@@ -134,7 +134,7 @@ namespace Game_Save_Syncer
                 StateChecker check = _backupBackgroundJob.IsJobRunning;
                 if (_backupBackgroundJob.IsJobRunning())
                 {
-                    while ((bool)Dispatcher.Invoke(check))
+                    while ((bool)Dispatcher.Invoke(check, DispatcherPriority.Background))
                     {
                         Thread.Sleep(15);
                     }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using Game_Save_Syncer.BackgroundJobs;
 using Game_Save_Syncer.Properties;
@@ -59,6 +60,29 @@ namespace GameSaveSyncer.Tests
             Assert.Equal(found, userGame.UserExactSaveLocation);
             Assert.Equal("Found Game", userGame.Game.Name);
             Assert.Equal(10, userGame.GameSaveLocation.Id);
+        }
+
+        [Fact]
+        public void FindGamesWithAKeyOnFreshSettingsStillSearchesTheCatalogue()
+        {
+            var found = CatalogueGameWithSaveFolder(3, "Scanned Game");
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            Settings.Default.GameSaveSyncerServerUrl = $"http://127.0.0.1:{((IPEndPoint)closed.LocalEndpoint).Port}";
+            closed.Stop();
+            Settings.Default.LastUpdateFromGameSyncServer = DateTime.Parse((string)Settings.Default.Properties[nameof(Settings.LastUpdateFromGameSyncServer)]!.DefaultValue);
+            Settings.Default.License = "SOME-KEY";
+            try
+            {
+                // StartJob's worker runs FindGames; its completion needs the WPF application.
+                typeof(FindGamesBackgroundJob).GetMethod("FindGames", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(_findGames, null);
+            }
+            finally
+            {
+                Settings.Default.License = "";
+            }
+
+            Assert.Equal(found, Assert.Single(_repository.GetUserGames()).UserExactSaveLocation);
         }
 
         [Fact]

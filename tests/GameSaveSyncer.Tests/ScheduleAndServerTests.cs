@@ -12,13 +12,15 @@ namespace GameSaveSyncer.Tests
     public class ScheduleAndServerTests
     {
         [Fact]
-        public async Task BackupScheduleUsesTheGivenExpressionAndABlankOneSchedulesNothing()
+        public async Task SchedulesUseTheGivenExpressionsAndClearingOneKeepsTheOther()
         {
             Settings.Default.ScheduleBackups = false;
             Settings.Default.ScheduleRestores = false;
             Settings.Default.CronJobScheduleString = "";
+            Settings.Default.CronJobRestoreScheduleString = "0 0 3 * * ?";
             var cronRunner = new CronRunnerBackgroundJob();
             await cronRunner.StartBackupScheduler();
+            await cronRunner.StartRestoreScheduler();
             var scheduler = await new StdSchedulerFactory().GetScheduler();
             var jobKey = new JobKey("QuartzBackupBackgroundJob", "QuartzBackgroundJobGroup");
             try
@@ -26,9 +28,17 @@ namespace GameSaveSyncer.Tests
                 Assert.False(await scheduler.CheckExists(jobKey));
 
                 await cronRunner.AddBackupCronJob("0 0 12 * * ?");
-
                 var trigger = Assert.IsAssignableFrom<ICronTrigger>(Assert.Single(await scheduler.GetTriggersOfJob(jobKey)));
                 Assert.Equal("0 0 12 * * ?", trigger.CronExpressionString);
+
+                await cronRunner.ClearSpecificJobs("QuartzBackupBackgroundJob", "QuartzBackgroundJobGroup");
+                Assert.False(await scheduler.CheckExists(jobKey));
+                Assert.True(await scheduler.CheckExists(new JobKey("QuartzRestoreBackgroundJob", "QuartzBackgroundJobGroup")));
+
+                await cronRunner.AddBackupCronJob("0 30 6 * * ?");
+                trigger = Assert.IsAssignableFrom<ICronTrigger>(Assert.Single(await scheduler.GetTriggersOfJob(jobKey)));
+                Assert.Equal("0 30 6 * * ?", trigger.CronExpressionString);
+                Assert.False(scheduler.IsShutdown);
             }
             finally
             {

@@ -158,16 +158,6 @@ namespace Game_Save_Syncer.BackgroundJobs
                 Log.Information("Job " + name + " stopped succesfully");
             else
                 Log.Error("Could not stop job " + name);
-
-            // Once the job is deleted, the whole scheduler is shut down if nothing is running at
-            // that moment. This also stops any other job that is still scheduled.
-            var currentlyExecutingJobs = await this.Scheduler.GetCurrentlyExecutingJobs();
-
-            if (currentlyExecutingJobs.Count == 0)
-            {
-                await this.ShutdownScheduler();
-                return;
-            }
         }
 
     }

@@ -102,6 +102,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                     Growl.Success("Succesfully restored all games");
                 }
             }
+            StatusBarInstanceObject.Instance.SetVisibility(Visibility.Collapsed);
             // Raised even when the worker threw. In that case e.Error is set and e.Result must not
             // be read.
             BackgroundJobCompletedEventHandler?.Invoke(this, e);

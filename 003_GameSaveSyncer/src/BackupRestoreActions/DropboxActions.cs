@@ -20,7 +20,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
     {
         public bool IsAuthenticated()
         {
-            return this.DropboxClient == null ? true : false;
+            return this.DropboxClient != null;
         }
 
         public Task Authenticate()
@@ -92,10 +92,9 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 dbx = new DropboxClient(UserGameSettings.Default.OneDriveAccessToken, UserGameSettings.Default.OneDriveRefreshToken, ApiKey, ApiSecret, config);
 
                 await this.GetCurrentAccount(dbx);
+                this.DropboxClient = dbx;
 
                 Console.WriteLine("Oauth Test Complete!");
-                Console.WriteLine("Exit with any key");
-                Console.ReadKey();
             }
             catch (HttpException e)
             {
@@ -184,7 +183,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 }
             }
 
-            return null;
+            return token;
         }
 
         private async Task HandleOAuth2Redirect(HttpListener http)

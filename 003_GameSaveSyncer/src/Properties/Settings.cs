@@ -187,7 +187,7 @@ namespace Game_Save_Syncer.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0001-01-01T00:00:00")]
+        [global::System.Configuration.DefaultSettingValueAttribute("2000-01-01T00:00:00")]
         public global::System.DateTime LastUpdateFromGameSyncServer {
             get {
                 return ((global::System.DateTime)(this["LastUpdateFromGameSyncServer"]));

@@ -16,8 +16,8 @@ namespace Game_Save_Syncer.ViewModels
     public class FTPSettingsViewModel : BindableBase
     {
         /// <summary>
-        /// Salt for Protect/Unprotect of the stored password. Read once here, so a salt written by
-        /// the constructor is not seen by this field in the same instance.
+        /// Salt for Protect/Unprotect of the stored password. Read once here; a new salt made by
+        /// the constructor is set here too.
         /// </summary>
         private string ftpSalt { get; set; } = Properties.Settings.Default.FTPSalt;
         /// <summary>

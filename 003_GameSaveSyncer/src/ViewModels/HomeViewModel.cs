@@ -195,7 +195,7 @@ public class HomeViewModel : BindableBase
         Settings.Default.SettingsSaving += Default_SettingsSaving;
 
         // Not awaited; an exception from the license check is not seen by this constructor.
-        Task.Run(() => LicenseStatus.CheckLicense());
+        Task.Run(() => LicenseStatus.CheckLicense()).ContinueWith(_ => _mainWindowViewModel.UpdateLicense());
 
         if (Settings.Default.BackupGamesWhenGamesExits)
         {
@@ -260,6 +260,7 @@ public class HomeViewModel : BindableBase
     private void Default_SettingsSaving(object sender, CancelEventArgs e)
     {
         // Raised on every settings save so bindings re-read LastBackupDateTime.
+        _lastBackupDateTime = Settings.Default.LastBackupDateTime;
         OnPropertyChanged(nameof(LastBackupDateTime));
     }
 

@@ -619,6 +619,7 @@ public class SettingsViewModel : BindableBase
     private async Task DropboxAuthentication()
     {
         await DropboxActions.Authenticate();
+        DropboxAuthenticated = DropboxActions.IsAuthenticated();
     }
     private void GoogleDriveAuthentication()
     {
