@@ -10,14 +10,11 @@ namespace Dropbox.Api
 {
     public enum OAuthResponseType
     {
-        Token,
         Code
     }
 
     public enum TokenAccessType
     {
-        Legacy,
-        Online,
         Offline
     }
 
@@ -39,7 +36,7 @@ namespace Dropbox.Api
     public static class DropboxOAuth2Helper
     {
         public static Uri GetAuthorizeUri(OAuthResponseType oauthResponseType, string clientId, Uri redirectUri, string state,
-            TokenAccessType tokenAccessType = TokenAccessType.Legacy, string[] scopeList = null,
+            TokenAccessType tokenAccessType = TokenAccessType.Offline, string[] scopeList = null,
             IncludeGrantedScopes includeGrantedScopes = IncludeGrantedScopes.None)
         {
             var address = new UriBuilder(redirectUri);

@@ -32,8 +32,6 @@ var jsonSettings = new JsonSerializerSettings { ReferenceLoopHandling = Referenc
 IResult Json(object value) => Results.Text(JsonConvert.SerializeObject(value, jsonSettings), "application/json");
 const string NoLicense = "Licence keys cannot be checked: this is a stand-in for the Game Save Syncer server, and no key is valid here.";
 
-app.MapGet("/", () => Results.Text("Game Save Syncer server (stand-in)"));
-
 // The client sends lastupdated as DateTime.ToString("yyyy/MM/dd"), whose '/' is the culture's date
 // separator, so '-' and '.' are taken too. A missing date means every game.
 app.MapGet("/Games/GetWindowsGames", async (string? lastupdated, string? license, MasterGameDbContext db) =>
@@ -63,16 +61,8 @@ app.MapGet("/License/GetLicenseByKey", (string? key) =>
 // names the stored game. LastUpdated is set to now when unset.
 app.MapPost("/Games/AddNewGame", async (HttpRequest request, MasterGameDbContext db) =>
 {
-    Game? game;
-    try
-    {
-        using var reader = new StreamReader(request.Body);
-        game = JsonConvert.DeserializeObject<Game>(await reader.ReadToEndAsync());
-    }
-    catch (JsonException ex)
-    {
-        return Results.Text($"The body is not a game in JSON: {ex.Message}", statusCode: StatusCodes.Status400BadRequest);
-    }
+    using var reader = new StreamReader(request.Body);
+    var game = JsonConvert.DeserializeObject<Game>(await reader.ReadToEndAsync());
     if (game is null || string.IsNullOrWhiteSpace(game.Name))
         return Results.Text("The body must be a game in JSON with a name.", statusCode: StatusCodes.Status400BadRequest);
 

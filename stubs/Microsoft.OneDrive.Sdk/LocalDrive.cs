@@ -1,9 +1,8 @@
 // Stand-in for the OneDrive drive: maps item ids to files and folders of a local folder that
 // stands for the drive.
 //
-// The folder is named by the environment variable ONEDRIVE_STANDIN_ROOT, or else is
-// OneDriveStandIn under the local application data folder. An item id is "root" for the root, and
-// otherwise "root" followed by the escaped path from the root, such as
+// The folder is OneDriveStandIn under the local application data folder. An item id is "root"
+// for the root, and otherwise "root" followed by the escaped path from the root, such as
 // "root%2FGame%20Saves%2FGameSaveOptions.json". Ids contain no path separators, so they can be
 // used in file names.
 using System;
@@ -14,17 +13,11 @@ namespace Microsoft.OneDrive.Sdk
 {
     internal class LocalDrive
     {
-        public const string RootVariable = "ONEDRIVE_STANDIN_ROOT";
         private const string RootId = "root";
 
         public LocalDrive()
         {
-            string root = Environment.GetEnvironmentVariable(RootVariable);
-            if (string.IsNullOrEmpty(root))
-            {
-                root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "OneDriveStandIn");
-            }
-            RootPath = Path.GetFullPath(root);
+            RootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "OneDriveStandIn");
             Directory.CreateDirectory(RootPath);
         }
 
@@ -36,16 +29,7 @@ namespace Microsoft.OneDrive.Sdk
             {
                 return RootPath;
             }
-            string relative = id == null ? null : Uri.UnescapeDataString(id);
-            if (relative == null || !relative.StartsWith(RootId + "/", StringComparison.Ordinal))
-            {
-                throw new ArgumentException($"'{id}' is not an item id of this drive.", nameof(id));
-            }
-            string[] parts = relative.Substring(RootId.Length + 1).Split('/');
-            if (parts.Any(p => p.Length == 0 || p == "." || p == ".."))
-            {
-                throw new ArgumentException($"'{id}' is not an item id of this drive.", nameof(id));
-            }
+            string[] parts = Uri.UnescapeDataString(id).Substring(RootId.Length + 1).Split('/');
             return Path.Combine(RootPath, Path.Combine(parts));
         }
 
@@ -64,10 +48,6 @@ namespace Microsoft.OneDrive.Sdk
         /// </summary>
         public string ChildId(string id, string name)
         {
-            if (string.IsNullOrEmpty(name) || name == "." || name == ".." || name.IndexOfAny(new[] { '/', '\\' }) >= 0)
-            {
-                throw new ArgumentException($"'{name}' is not a valid item name.", nameof(name));
-            }
             return ToId(Path.Combine(ToPath(id), name));
         }
 

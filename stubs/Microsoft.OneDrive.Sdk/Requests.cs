@@ -67,10 +67,6 @@ namespace Microsoft.OneDrive.Sdk
         public Task DeleteAsync()
         {
             string path = drive.ToPath(id);
-            if (path == drive.RootPath)
-            {
-                throw new IOException("The root of the drive cannot be deleted.");
-            }
             if (Directory.Exists(path))
             {
                 Directory.Delete(path, true);

@@ -57,7 +57,7 @@ namespace GameSaveSyncer.Tests
             {
                 try
                 {
-                    client.GetAsync(BaseUrl + "/").GetAwaiter().GetResult().Dispose();
+                    client.GetAsync(BaseUrl + "/Games/GetWindowsGames").GetAwaiter().GetResult().Dispose();
                     return;
                 }
                 catch (Exception) when (!_process.HasExited && DateTime.UtcNow < deadline)

@@ -20,7 +20,6 @@ namespace GameSaveSyncer.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
-            Environment.SetEnvironmentVariable("ONEDRIVE_STANDIN_ROOT", Path.Combine(Root, "onedrive"));
             // GetFolderPath gives "" for a folder that does not exist.
             Directory.CreateDirectory(Path.Combine(Root, "data"));
             Directory.CreateDirectory(Path.Combine(Root, "work"));

@@ -1,12 +1,9 @@
-// Stand-in for HandyControl.Data.NotifyIconInfoType: the icon of a tray balloon tip. The values
-// equal those of System.Windows.Forms.ToolTipIcon.
+// Stand-in for HandyControl.Data.NotifyIconInfoType: the icon of a tray balloon tip. Info has the
+// value of System.Windows.Forms.ToolTipIcon.Info.
 namespace HandyControl.Data
 {
     public enum NotifyIconInfoType
     {
-        None = 0,
-        Info = 1,
-        Warning = 2,
-        Error = 3
+        Info = 1
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog: picks a file or a folder,
-// handing on to the WinForms OpenFileDialog or FolderBrowserDialog.
+// Stand-in for Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog: picks a file, handing on
+// to the WinForms OpenFileDialog.
 using System.Windows.Forms;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -17,32 +17,18 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public bool IsFolderPicker { get; set; }
 
         /// <summary>
-        /// The picked file or folder, after ShowDialog returned Ok.
+        /// The picked file, after ShowDialog returned Ok.
         /// </summary>
         public string FileName { get; private set; }
 
         public CommonFileDialogResult ShowDialog()
         {
-            if (IsFolderPicker)
+            using (var dialog = new OpenFileDialog { InitialDirectory = InitialDirectory ?? string.Empty })
             {
-                using (var dialog = new FolderBrowserDialog { InitialDirectory = InitialDirectory ?? string.Empty })
+                if (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    if (dialog.ShowDialog() == DialogResult.OK)
-                    {
-                        FileName = dialog.SelectedPath;
-                        return CommonFileDialogResult.Ok;
-                    }
-                }
-            }
-            else
-            {
-                using (var dialog = new OpenFileDialog { InitialDirectory = InitialDirectory ?? string.Empty })
-                {
-                    if (dialog.ShowDialog() == DialogResult.OK)
-                    {
-                        FileName = dialog.FileName;
-                        return CommonFileDialogResult.Ok;
-                    }
+                    FileName = dialog.FileName;
+                    return CommonFileDialogResult.Ok;
                 }
             }
             return CommonFileDialogResult.Cancel;
