@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using Game_Save_Syncer.BackgroundJobs;
@@ -66,10 +65,7 @@ namespace GameSaveSyncer.Tests
         public void FindGamesWithAKeyOnFreshSettingsStillSearchesTheCatalogue()
         {
             var found = CatalogueGameWithSaveFolder(3, "Scanned Game");
-            var closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            Settings.Default.GameSaveSyncerServerUrl = $"http://127.0.0.1:{((IPEndPoint)closed.LocalEndpoint).Port}";
-            closed.Stop();
+            Settings.Default.GameSaveSyncerServerUrl = TestEnvironment.FreeLoopbackUrl();
             Settings.Default.LastUpdateFromGameSyncServer = DateTime.Parse((string)Settings.Default.Properties[nameof(Settings.LastUpdateFromGameSyncServer)]!.DefaultValue);
             Settings.Default.License = "SOME-KEY";
             try
@@ -101,10 +97,7 @@ namespace GameSaveSyncer.Tests
         [Fact]
         public void AddGameStoresTheWikiSaveLocationsOrElseTheTypedOne()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var prefix = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
+            var prefix = TestEnvironment.FreeLoopbackUrl() + "/";
             using var wiki = new HttpListener();
             wiki.Prefixes.Add(prefix);
             wiki.Start();

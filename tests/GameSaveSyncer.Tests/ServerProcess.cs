@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 
 namespace GameSaveSyncer.Tests
@@ -29,11 +27,7 @@ namespace GameSaveSyncer.Tests
             if (!File.Exists(dll))
                 throw new FileNotFoundException("Build the server stand-in first (the solution build does).", dll);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}";
+            BaseUrl = TestEnvironment.FreeLoopbackUrl();
             DatabasePath = Path.Combine(_folder, "catalogue.sqlite");
 
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")

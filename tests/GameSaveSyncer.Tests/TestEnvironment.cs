@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Game_Save_Syncer.BackgroundJobs.interfaces;
 using Xunit;
@@ -38,6 +40,18 @@ namespace GameSaveSyncer.Tests
         /// The program's local application data folder, as its templates resolve it.
         /// </summary>
         public static string LocalAppData => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+
+        /// <summary>
+        /// The address of a loopback port that nothing listens on now.
+        /// </summary>
+        public static string FreeLoopbackUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return $"http://127.0.0.1:{port}";
+        }
 
         /// <summary>
         /// Waits for a background job's completion event.
