@@ -231,8 +231,9 @@ namespace Game_Save_Syncer
                             Thread.Sleep(15);
                         }
                     }
-                    else
+                    else if (e.ReasonSessionEnding == ReasonSessionEnding.Shutdown)
                     {
+                        // Only a shutdown is carried on here; a logoff just ends the session.
                         ProcessStartInfo proc = new ProcessStartInfo()
                         {
                             UseShellExecute = false,

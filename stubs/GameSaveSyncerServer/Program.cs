@@ -32,8 +32,8 @@ var jsonSettings = new JsonSerializerSettings { ReferenceLoopHandling = Referenc
 IResult Json(object value) => Results.Text(JsonConvert.SerializeObject(value, jsonSettings), "application/json");
 const string NoLicense = "Licence keys cannot be checked: this is a stand-in for the Game Save Syncer server, and no key is valid here.";
 
-// The client sends lastupdated as DateTime.ToString("yyyy/MM/dd"), whose '/' is the culture's date
-// separator, so '-' and '.' are taken too. A missing date means every game.
+// The client sends lastupdated as yyyy/MM/dd; '-' and '.' are taken as separators too. A missing
+// date means every game.
 app.MapGet("/Games/GetWindowsGames", async (string? lastupdated, string? license, MasterGameDbContext db) =>
 {
     if (!string.IsNullOrEmpty(license))

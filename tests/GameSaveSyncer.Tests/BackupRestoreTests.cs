@@ -59,13 +59,38 @@ namespace GameSaveSyncer.Tests
                 await operations.SaveZipFile(save, zip, $"b{i}.zip");
                 File.SetLastWriteTimeUtc(zip, new DateTime(2020, 1, 1).AddDays(i));
             }
+            // The newest backup is a folder whose save data holds an old zip of its own.
+            var folderBackup = Folder("kept/f4", ("inner.zip", "save data"));
+            File.SetLastWriteTimeUtc(Path.Combine(folderBackup, "inner.zip"), new DateTime(2019, 1, 1));
+            Directory.SetLastWriteTimeUtc(folderBackup, new DateTime(2020, 1, 5));
             Settings.Default.BackupFoldersToKeep = 2;
             await operations.DeleteGameSavesPastThreshold(backups);
             Assert.Equal(4, Directory.GetFiles(backups).Length);
 
             Settings.Default.OnlyKeepANumberOfBackups = true;
             await operations.DeleteGameSavesPastThreshold(backups);
-            Assert.Equal(new[] { "b2.zip", "b3.zip" }, Directory.GetFiles(backups).Select(Path.GetFileName).Order());
+            Assert.Equal(new[] { "b3.zip" }, Directory.GetFiles(backups).Select(Path.GetFileName));
+            Assert.True(File.Exists(Path.Combine(folderBackup, "inner.zip")));
+        }
+
+        [Fact]
+        public void OfSeveralSavesOfAGameTheNewestIsBackedUpAlsoBesideOneWithFilesOnlyInSubfolders()
+        {
+            var newest = Folder("newest", ("slot1.sav", "newest"));
+            var nested = Folder("nested");
+            Folder("nested/slots", ("slot1.sav", "nested"));
+
+            // The full backup runs this before it zips; the rest of that worker needs WPF.
+            var saves = typeof(BackupBackgroundJob).GetMethod("GetLatestFromDuplicateGameSaves", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(new BackupBackgroundJob(null, null), new object[] { new List<UserGame> { UserGame(newest), UserGame(nested) } });
+
+            Assert.Equal(newest, Assert.Single((List<UserGame>)saves!).UserExactSaveLocation);
+        }
+
+        [Fact]
+        public void StoppingTheGameExitWatcherIsAllowed()
+        {
+            new ProcessExitedBackgroundJob(null, null).StopBackgroundWorker();
         }
 
         [Fact]
@@ -121,8 +146,10 @@ namespace GameSaveSyncer.Tests
             var operations = new ProtocolOperations(new FolderActions(), null, null);
             var store = Folder("store");
             var customBackup = new CustomBackupLocation { Name = "Docs", FileOrDirectoryToBackup = Folder("docs", ("a.txt", "A")), BackupLocation = store };
+            var unset = new CustomBackupLocation { Name = "Unset", FileOrDirectoryToBackup = "", BackupLocation = store };
 
-            new BackupBackgroundJob(null, operations).backupCustomBackupLocations(false, new List<CustomBackupLocation> { customBackup });
+            // A location with nothing to back up is skipped, and the next one is still backed up.
+            new BackupBackgroundJob(null, operations).backupCustomBackupLocations(false, new List<CustomBackupLocation> { unset, customBackup });
 
             // The zip's path is the backup location joined with a backslash.
             var zip = Assert.Single(Directory.GetFiles(Path.GetDirectoryName(store + "\\backup.zip")!), f => f.StartsWith(store + "\\") && f.EndsWith(".zip"));
@@ -158,9 +185,14 @@ namespace GameSaveSyncer.Tests
             var oneDrive = new OneDriveActions();
             var signIn = new MsaAuthenticationProvider("client", "https://login.live.com/oauth20_desktop.srf", new[] { "onedrive.readwrite" });
             await signIn.AuthenticateUserAsync(null);
-            typeof(OneDriveActions).GetField("oneDriveClient", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(oneDrive, new OneDriveClient("https://api.onedrive.com/v1.0", signIn));
+            var client = new OneDriveClient("https://api.onedrive.com/v1.0", signIn);
+            typeof(OneDriveActions).GetField("oneDriveClient", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(oneDrive, client);
             var operations = new ProtocolOperations(new FolderActions(), null, oneDrive);
-            var userGame = UserGame(Folder("onedrive-save"));
+            // The save folder does not exist yet, as on a new machine.
+            var userGame = UserGame(Path.Combine(_folder, "onedrive-save"));
+
+            // Before the first backup there is no backup folder in the drive.
+            Assert.Empty(oneDrive.GetGameBackupInfo());
 
             operations.GetBackupGameDirectoryInformationForGameBackups(userGame, "now", out var gameFolder, out var saveFolder, out var zipFolder);
             Assert.Equal(saveFolder, zipFolder);
@@ -171,6 +203,9 @@ namespace GameSaveSyncer.Tests
             Assert.NotNull(latest);
             operations.RestoreLatestGameBackup(latest, userGame);
             Assert.Equal("cloud", File.ReadAllText(Path.Combine(userGame.UserExactSaveLocation, "slot1.sav")));
+
+            operations.UploadFile(new FileInfo(Path.Combine(Folder("upload", ("notes.txt", "N")), "notes.txt")), saveFolder);
+            Assert.Contains(await client.Drive.Items[saveFolder].Children.Request().GetAsync(), item => item.Name == "notes.txt");
         }
     }
 }

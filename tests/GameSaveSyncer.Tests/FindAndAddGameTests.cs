@@ -62,6 +62,23 @@ namespace GameSaveSyncer.Tests
         }
 
         [Fact]
+        public void FindSpecificGameAddsEverySaveOfAGameWhoseCoverCannotBeFetched()
+        {
+            var game = new Game { Id = 4, Name = "Cover Game", CoverURL = TestEnvironment.FreeLoopbackUrl() + "/cover.png" };
+            foreach (var (id, folder) in new[] { (40, "Saves"), (41, "Profiles") })
+            {
+                var path = Directory.CreateDirectory(TestEnvironment.LocalAppData + $"\\Cover Game\\{folder}").FullName;
+                File.WriteAllText(Path.Combine(path, "slot1.sav"), "save");
+                game.GameSaveLocations.Add(new GameSaveLocation { Id = id, GameID = 4, SaveLocation = $"%LOCALAPPDATA%\\Cover Game\\{folder}", Platform = Platform.Windows });
+            }
+            _repository.AddGames(new List<Game> { game });
+
+            FindSpecificGame("Cover Game");
+
+            Assert.Equal(new[] { 40, 41 }, _repository.GetUserGames().Select(g => g.SaveLocationId).Order());
+        }
+
+        [Fact]
         public void FindGamesWithAKeyOnFreshSettingsStillSearchesTheCatalogue()
         {
             var found = CatalogueGameWithSaveFolder(3, "Scanned Game");

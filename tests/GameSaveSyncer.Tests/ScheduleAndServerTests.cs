@@ -5,6 +5,8 @@ using Game_Save_Syncer.Utilities;
 using GameSaveSyncerCore.Models;
 using Quartz;
 using Quartz.Impl;
+using Serilog;
+using Serilog.Events;
 using Xunit;
 
 namespace GameSaveSyncer.Tests
@@ -42,6 +44,25 @@ namespace GameSaveSyncer.Tests
             }
             finally
             {
+                await cronRunner.ShutdownScheduler();
+            }
+        }
+
+        [Fact]
+        public async Task AMalformedScheduleAtStartIsLogged()
+        {
+            Settings.Default.ScheduleBackups = true;
+            Settings.Default.CronJobScheduleString = "every day at noon";
+            var log = TestEnvironment.CaptureLog();
+            var cronRunner = new CronRunnerBackgroundJob();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (log) return log.Any(e => e.Level == LogEventLevel.Error); }, TimeSpan.FromSeconds(30)), "nothing was logged");
+            }
+            finally
+            {
+                Settings.Default.ScheduleBackups = false;
+                Log.CloseAndFlush();
                 await cronRunner.ShutdownScheduler();
             }
         }

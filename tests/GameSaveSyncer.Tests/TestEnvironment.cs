@@ -2,6 +2,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Game_Save_Syncer.BackgroundJobs.interfaces;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using Xunit;
 
 // The program keeps its settings and JSON stores in statics, so the tests run one at a time.
@@ -51,6 +54,24 @@ namespace GameSaveSyncer.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return $"http://127.0.0.1:{port}";
+        }
+
+        /// <summary>
+        /// Sends the program's log to the returned list until Log.CloseAndFlush.
+        /// </summary>
+        public static List<LogEvent> CaptureLog()
+        {
+            var events = new LogEvents();
+            Log.Logger = new LoggerConfiguration().WriteTo.Sink(events).CreateLogger();
+            return events;
+        }
+
+        private sealed class LogEvents : List<LogEvent>, ILogEventSink
+        {
+            public void Emit(LogEvent logEvent)
+            {
+                lock (this) Add(logEvent);
+            }
         }
 
         /// <summary>

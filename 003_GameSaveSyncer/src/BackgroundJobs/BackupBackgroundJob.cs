@@ -139,7 +139,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                 List<UserGame> gamesToBackup = (List<UserGame>)e.Argument;
                 if (gamesToBackup != null || gamesToBackup.Count >= 1)
                 {
-                    backupGames(gamesToBackup);
+                    backupGames(gamesToBackup).Wait();
                 }
                 e.Result = gamesToBackup;
             }
@@ -160,23 +160,23 @@ namespace Game_Save_Syncer.BackgroundJobs
                 // does not store the options, so they are read from their file.
                 gamesToBackup = gamesToBackup.Where(g => UserGameOptionJson.GetUserGameOptions(null, g.Game.Id).BackupOnSystemShutdown == true).ToList();
             }
-            backupGames(gamesToBackup);
+            backupGames(gamesToBackup).Wait();
             backupCustomBackupLocations(onlyGetBackupOnSystemShutdowns);
         }
 
         /// <summary>
-        /// Callers cannot await this method. Control returns to them at the first await that does
-        /// not finish synchronously, and the rest runs as a continuation.
+        /// The workers wait for the returned task, so a run ends only after every game's zip and
+        /// pruning have finished.
         /// </summary>
-        private async void backupGames(List<UserGame> userGames)
+        private async Task backupGames(List<UserGame> userGames)
         {
             Log.Information($"Attempting to backup games");
             BackupGamesWithErrorMessage response = new();
 
-            userGames = GetLatestFromDuplicateGameSaves(userGames);
-
             try
             {
+                userGames = GetLatestFromDuplicateGameSaves(userGames);
+
                 foreach (var userGame in userGames)
                 {
                     try
@@ -248,7 +248,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                                 }
 
                                 Log.Information($"Copying files for game: {userGame.Game.Name} with save: {userGame.GameSaveLocation.SaveLocation}");
-                                ProtocolOperations.SaveZipFile(userGame.UserExactSaveLocation, gameSaveLocationId, now + ".zip");
+                                await ProtocolOperations.SaveZipFile(userGame.UserExactSaveLocation, gameSaveLocationId, now + ".zip");
                                 Log.Information($"Finished copying files for game: {userGame.Game.Name} with save: {userGame.GameSaveLocation.SaveLocation}");
                             }
                             response.SuccesfullyBackupGames.Add(userGame);
@@ -340,10 +340,9 @@ namespace Game_Save_Syncer.BackgroundJobs
                     {
                         if (!string.IsNullOrEmpty(duplicatedSavedGame.UserExactSaveLocation))
                         {
-                            // Only top-level files are checked, not subfolders. Max throws
-                            // InvalidOperationException when the folder has no files at that
-                            // level.
-                            var date = new DirectoryInfo(duplicatedSavedGame.UserExactSaveLocation).GetFiles().Select(f => f.LastWriteTime).Max();
+                            // Only top-level files are checked, not subfolders. A folder with no
+                            // files at that level counts as the oldest.
+                            var date = new DirectoryInfo(duplicatedSavedGame.UserExactSaveLocation).GetFiles().Select(f => f.LastWriteTime).DefaultIfEmpty().Max();
                             if (mostRecentDate < date)
                             {
                                 mostRecentDate = date;
@@ -352,7 +351,8 @@ namespace Game_Save_Syncer.BackgroundJobs
                         }
                     }
 
-                    if (new DirectoryInfo(userGame.UserExactSaveLocation).GetFiles().Select(f => f.LastWriteTime).Max() < mostRecentDate)
+                    // Each older save points at the same newest one, which is kept once.
+                    if (new DirectoryInfo(userGame.UserExactSaveLocation).GetFiles().Select(f => f.LastWriteTime).DefaultIfEmpty().Max() < mostRecentDate && !remove.Contains(mostRecentGame))
                     {
                         remove.Add(mostRecentGame);
                     }
@@ -386,7 +386,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                         if ((BackupOptions)Properties.Settings.Default.BackupOption == BackupOptions.Local && string.IsNullOrWhiteSpace(customBackupLocation.BackupLocation) || string.IsNullOrEmpty(customBackupLocation.FileOrDirectoryToBackup))
                         {
                             Log.Information($"Not backing up {customBackupLocation.Name} because backup location or backup file directory is null or empty");
-                            return;
+                            continue;
                         }
                         var now = DateTime.Now.ToString().Replace("/", "_").Replace(" ", "_").Replace(":", "_");
                         string fileOrDirectoryToBackup = string.Empty;
@@ -414,17 +414,17 @@ namespace Game_Save_Syncer.BackgroundJobs
                                 // instead of from the end where writing stopped.
                                 ms.Position = 0;
 
-                                ProtocolOperations.SaveZipFileFromMemoryStream(ms, fileOrDirectoryToBackup, customBackupLocationBackupLocationDirectory);
+                                ProtocolOperations.SaveZipFileFromMemoryStream(ms, fileOrDirectoryToBackup, customBackupLocationBackupLocationDirectory).Wait();
                                 ms.Dispose();
                             }
 
                         }
                         else
                         {
-                            ProtocolOperations.SaveZipFile(customBackupLocation.FileOrDirectoryToBackup, fileOrDirectoryToBackup, customBackupLocationBackupLocationDirectory);
+                            ProtocolOperations.SaveZipFile(customBackupLocation.FileOrDirectoryToBackup, fileOrDirectoryToBackup, customBackupLocationBackupLocationDirectory).Wait();
                         }
-                        // Wait blocks this thread until pruning finishes, so locations are
-                        // processed one after another.
+                        // Wait blocks this thread until the save and the pruning finish, so
+                        // locations are processed one after another.
                         ProtocolOperations.DeleteGameSavesPastThreshold(fileOrDirectoryToBackup).Wait();
                     }
                  

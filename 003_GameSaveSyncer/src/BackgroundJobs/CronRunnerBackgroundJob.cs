@@ -25,14 +25,15 @@ namespace Game_Save_Syncer.BackgroundJobs
 
         /// <summary>
         /// The start is not awaited, so the constructor returns before the scheduler exists, and
-        /// any call to Scheduler in that window finds it null.
+        /// any call to Scheduler in that window finds it null. A start that fails, such as on a
+        /// malformed schedule, is logged.
         /// </summary>
         public CronRunnerBackgroundJob() 
         {
             if (Settings.Default.ScheduleBackups)
-                this.StartBackupScheduler();
+                this.StartBackupScheduler().ContinueWith(t => Log.Error($"Could not schedule backups: {t.Exception.InnerException.Message}"), TaskContinuationOptions.OnlyOnFaulted);
             if (Settings.Default.ScheduleRestores)
-                this.StartRestoreScheduler();
+                this.StartRestoreScheduler().ContinueWith(t => Log.Error($"Could not schedule restores: {t.Exception.InnerException.Message}"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>

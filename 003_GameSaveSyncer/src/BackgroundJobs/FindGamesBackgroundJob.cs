@@ -297,26 +297,33 @@ namespace Game_Save_Syncer.BackgroundJobs
             //Download image to cover images folder
             if (!new FileInfo(userGame.LocalCoverSaveLocation).Exists && !string.IsNullOrEmpty(userGame.Game.CoverURL))
             {
-                using WebClient webClient = new WebClient();
+                // A cover that cannot be fetched is logged and skipped; the game stays added.
+                try
+                {
+                    using WebClient webClient = new WebClient();
 
-                var fileLocation = this.fileDirectoryToSaveImagesTo + "\\" + userGame.Game.Id.ToString() + ".png";
-                byte[] bytes = webClient.DownloadData(userGame.Game.CoverURL);
+                    var fileLocation = this.fileDirectoryToSaveImagesTo + "\\" + userGame.Game.Id.ToString() + ".png";
+                    byte[] bytes = webClient.DownloadData(userGame.Game.CoverURL);
 
-                // set image stream
-                Stream stm = new MemoryStream(bytes);
+                    // set image stream
+                    using Stream stm = new MemoryStream(bytes);
 
-                // Convert byte[] to Image
-                Bitmap originalImage = new Bitmap(stm, true);
+                    // Convert byte[] to Image
+                    using Bitmap originalImage = new Bitmap(stm, true);
 
-                // Width is fixed at 200 and height keeps the aspect ratio. For example, 600x900
-                // gives scale 3 and height 300.
-                int destWidth = 200;
-                float scale = (float)originalImage.Width / destWidth;
-                int destHeight = (int)(originalImage.Height / scale);
+                    // Width is fixed at 200 and height keeps the aspect ratio. For example, 600x900
+                    // gives scale 3 and height 300.
+                    int destWidth = 200;
+                    float scale = (float)originalImage.Width / destWidth;
+                    int destHeight = (int)(originalImage.Height / scale);
 
-                Bitmap resizedImage = ImageUtilities.ResizeBitmap(originalImage, destWidth, destHeight);
-                resizedImage.Save(fileLocation, System.Drawing.Imaging.ImageFormat.Png);
-
+                    using Bitmap resizedImage = ImageUtilities.ResizeBitmap(originalImage, destWidth, destHeight);
+                    resizedImage.Save(fileLocation, System.Drawing.Imaging.ImageFormat.Png);
+                }
+                catch (Exception e)
+                {
+                    Log.Error("Could not get the cover of " + game.Name + ": " + e.Message);
+                }
             }
             return userGame;
         }

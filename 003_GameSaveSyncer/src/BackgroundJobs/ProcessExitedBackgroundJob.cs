@@ -24,11 +24,14 @@ namespace Game_Save_Syncer.BackgroundJobs
 
         private List<Process> processToWatchForStopping = new List<Process>();
 
+        private ManagementEventWatcher WMIEwatcher;
+
         public ProcessExitedBackgroundJob(IBackupBackgroundJob backupBackgroundJob, IDbRepository dbRepo)
         {
             this.BackupBackgroundJob = backupBackgroundJob;
 
             this.ProcessExitedBackgroundWorker.DoWork += processExitedBackgroundWorker;
+            this.ProcessExitedBackgroundWorker.WorkerSupportsCancellation = true;
             this.dbRepository = dbRepo;
         }
 
@@ -42,9 +45,11 @@ namespace Game_Save_Syncer.BackgroundJobs
                 // them the watcher is never started.
                 if (principal.IsInRole(WindowsBuiltInRole.Administrator))
                 {
-                    // The watcher is held only in a local variable, and the DoWork method returns
-                    // right after starting it.
-                    var WMIEwatcher = new ManagementEventWatcher("SELECT * FROM Win32_ProcessStartTrace");
+                    // The watcher is kept in a field so a later start or StopBackgroundWorker stops
+                    // it; the DoWork method returns right after starting it.
+                    WMIEwatcher?.Stop();
+                    WMIEwatcher?.Dispose();
+                    WMIEwatcher = new ManagementEventWatcher("SELECT * FROM Win32_ProcessStartTrace");
                     WMIEwatcher.EventArrived += new EventArrivedEventHandler(processStartEvent_EventArrived);
                     WMIEwatcher.Start();
                 }
@@ -82,16 +87,17 @@ namespace Game_Save_Syncer.BackgroundJobs
                         {
                             Log.Information("processStartEvent_EventArrived - Found process to watch for: " + processToWatchForObject.Game.Name);
 
-                            // This takes the first process with the matching name, which may not
-                            // be the instance WMI reported if several are running.
-                            Process processToWatchFor = Process.GetProcessesByName(processName).FirstOrDefault();
+                            // The instance WMI reported is picked by its id among the processes
+                            // with the matching name.
+                            Process processToWatchFor = Process.GetProcessesByName(processName).FirstOrDefault(p => p.Id == Convert.ToInt32(e.NewEvent.Properties["ProcessID"].Value));
                             if (processToWatchFor != null)
                             {
                                 // Without EnableRaisingEvents, Process.Exited never fires.
                                 processToWatchFor.EnableRaisingEvents = true;
                                 processToWatchFor.Exited += (s, eArgs) => Process_Exited(s, eArgs, processToWatchForObject);
 
-                                processToWatchForStopping.Add(processToWatchFor);
+                                lock (processToWatchForStopping)
+                                    processToWatchForStopping.Add(processToWatchFor);
                             }
                         }
                     }
@@ -104,7 +110,7 @@ namespace Game_Save_Syncer.BackgroundJobs
         }
 
         /// <summary>
-        /// Exited runs on a thread-pool thread. The watch list is a plain List with no locking.
+        /// Exited runs on a thread-pool thread, so the watch list is used under its lock.
         /// </summary>
         void Process_Exited(object sender, EventArgs e, UserGame UserGame)
         {
@@ -114,14 +120,17 @@ namespace Game_Save_Syncer.BackgroundJobs
                 {
                     if (sender is Process p)
                     {
-                        if (processToWatchForStopping.Contains(p))
+                        lock (processToWatchForStopping)
                         {
-                            Log.Information("Process_Exited - Process " + p.ProcessName + " stopped. Backing up saved data now.");
-                            processToWatchForStopping.Remove(p);
+                            if (processToWatchForStopping.Contains(p))
+                            {
+                                Log.Information("Process_Exited - Process " + p.ProcessName + " stopped. Backing up saved data now.");
+                                processToWatchForStopping.Remove(p);
+                            }
                         }
 
                         // The backup runs even if the process was not in the watch list.
-                        // Exceptions are discarded silently.
+                        // Exceptions are logged.
                         this.BackupBackgroundJob.BackupSpecifiedGames(new List<UserGame>() { UserGame });
 
                     }
@@ -130,6 +139,7 @@ namespace Game_Save_Syncer.BackgroundJobs
             }
             catch (Exception exc)
             {
+                Log.Error("Process_Exited - Backing up " + UserGame.Game.Name + " failed: " + exc.Message);
             }
             return;
         }
@@ -142,9 +152,12 @@ namespace Game_Save_Syncer.BackgroundJobs
 
         public void StopBackgroundWorker()
         {
-            // The DoWork handler never checks for cancellation, and the worker is not created with
-            // WorkerSupportsCancellation, so CancelAsync throws InvalidOperationException.
+            // DoWork returns right after starting the watcher, so stopping the watcher is what
+            // ends the listening; StartBackgroundWorker starts a new one.
             ProcessExitedBackgroundWorker.CancelAsync();
+            WMIEwatcher?.Stop();
+            WMIEwatcher?.Dispose();
+            WMIEwatcher = null;
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Game_Save_Syncer.BackgroundJobs
             {
                 // Any failure, including a network error wrapped by .Result, is logged and the
                 // worker still completes normally.
-                Log.Error("Could not fetch new games before backup.", ex);
+                Log.Error(ex, "Could not fetch new games before backup.");
             }
         }
 

@@ -58,7 +58,7 @@ namespace Game_Save_Syncer.BackgroundJobs
         /// </summary>
         private void restoreGamesBackgroundWorker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Result != null && e.Result.GetType() == typeof(RestoreGamesWithErrorMessage))
+            if (e.Error == null && e.Result != null && e.Result.GetType() == typeof(RestoreGamesWithErrorMessage))
             {
                 RestoreGamesWithErrorMessage result = (RestoreGamesWithErrorMessage)e.Result;
 

@@ -121,7 +121,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
                     var state = Guid.NewGuid().ToString("N");
                     var authorizeUri = DropboxOAuth2Helper.GetAuthorizeUri(OAuthResponseType.Code, ApiKey, RedirectUri, state, tokenAccessType: TokenAccessType.Offline, scopeList: scopeList, includeGrantedScopes: includeGrantedScopes);
 
-                    var http = new HttpListener();
+                    // Disposed on every way out, so a failed sign-in frees the loopback port.
+                    using var http = new HttpListener();
                     http.Prefixes.Add(LoopbackHost);
                     http.Start();
 

@@ -52,6 +52,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             }
             catch (Exception ex)
             {
+                Log.Error($"FTPActions - CreateDirectory(): could not create {directoryToCreate}: {ex.Message}");
             }
             return null;
         }
@@ -76,7 +77,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
             }
             catch (Exception ex)
             {
-
+                Log.Error($"FTPActions - UploadDirectoryAsync(): could not upload {directoryToUpload}: {ex.Message}");
+                throw;
             }
         }
 
@@ -106,7 +108,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
             }
             catch(Exception ex)
             {
-
+                Log.Error($"FTPActions - SaveFileStream(): could not save {directoryToUpload}: {ex.Message}");
+                throw;
             }
         }
 
@@ -118,7 +121,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             }
             else
             {
-                return path.Replace("\\", "//");
+                return path.Replace("\\", "/");
             }
         }
 

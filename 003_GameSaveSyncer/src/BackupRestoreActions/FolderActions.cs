@@ -35,9 +35,9 @@ namespace Game_Save_Syncer.BackupRestoreActions
         {
             DirectoryInfo dirInfo = new DirectoryInfo(directoryToCheck);
             DirectoryInfo[] subDirectories = dirInfo.GetDirectories();
-            // Zips are searched in all subdirectories, so a zip inside a backup folder counts as
-            // its own backup alongside its parent folder.
-            FileInfo[] files = dirInfo.GetFiles("*.zip", SearchOption.AllDirectories);
+            // Only zips directly in this folder count, so a zip inside a folder backup stays part of
+            // that backup.
+            FileInfo[] files = dirInfo.GetFiles("*.zip", SearchOption.TopDirectoryOnly);
             List<dynamic> listOfAllBackups = new List<dynamic>();
             listOfAllBackups.AddRange(subDirectories);
             listOfAllBackups.AddRange(files);
@@ -116,7 +116,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             var dirs = Directory.GetDirectories(directory).Select(p => new DirectoryInfo(p));
 
             DirectoryInfo dirInfo = new DirectoryInfo(directory);
-            FileInfo[] files = dirInfo.GetFiles("*.zip", SearchOption.AllDirectories);
+            FileInfo[] files = dirInfo.GetFiles("*.zip", SearchOption.TopDirectoryOnly);
             List<dynamic> listOfAllBackups = new List<dynamic>();
             listOfAllBackups.AddRange(dirs);
             listOfAllBackups.AddRange(files);
@@ -134,7 +134,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
             {
                 FileInfo latestZipBackup = (FileInfo)latestBackup;
 
-                var currentFilesInDir = new DirectoryInfo(game.UserExactSaveLocation).GetFiles();
+                // The save folder is made when it is missing, so a new machine gets the backup too.
+                var currentFilesInDir = Directory.CreateDirectory(game.UserExactSaveLocation).GetFiles();
                 // A zip older than the last restore is skipped only when the save location already
                 // holds files, so an empty save folder is still refilled.
                 if (latestZipBackup.LastWriteTimeUtc < gameOptions.LastTimeBackupWasRestoredInUTC && currentFilesInDir.Count() >= 1)

@@ -29,7 +29,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
         Task SaveZipFile(string directoryToSave, string destinationDirectory, string zipName);
 
-        void SaveJSONFile(object gameSaveInformation, string directory);
+        Task SaveJSONFile(object gameSaveInformation, string directory);
 
         /// <summary>
         /// The value returned here is what the restore job passes on as the directory for

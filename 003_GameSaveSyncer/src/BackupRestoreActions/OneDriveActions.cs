@@ -55,17 +55,17 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
                 await authenticationProvider.AuthenticateUserAsync(null);
 
-                // The client is assigned before the name lookup. If that lookup fails, the
-                // exception is swallowed below and the client stays set.
+                // The client is assigned before the name lookup. If that lookup fails, the catch
+                // below logs it and clears the client, so the user is not signed in.
                 oneDriveClient = new OneDriveClient("https://api.onedrive.com/v1.0", authenticationProvider);
                 string authToken = authenticationProvider.CurrentAccountSession.AccessToken;
 
                 // The account's display name is read separately from the legacy profile endpoint,
                 // using the session token.
                 Uri requestUri = new Uri("https://apis.live.net/v5.0/me?access_token=" + authToken);
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
-                HttpResponseMessage response = await client.GetAsync(requestUri);
+                using HttpResponseMessage response = await client.GetAsync(requestUri);
                 string result = await response.Content.ReadAsStringAsync();
 
                 if (result != null)
@@ -87,9 +87,10 @@ namespace Game_Save_Syncer.BackupRestoreActions
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                oneDriveClient = null;
+                Log.Error($"Signing in to OneDrive failed: {ex.Message}");
             }
 
         }
@@ -198,7 +199,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
             //we need to determine if we even need to restore a backup at all!
 
             UserGameOption userGameOptions = UserGameOptionJson.GetUserGameOptions(null, game.Game.Id);
-            FileInfo[] localpath = new DirectoryInfo(game.UserExactSaveLocation).GetFiles();
+            // The save folder is made when it is missing, so a new machine gets the backup too.
+            FileInfo[] localpath = Directory.CreateDirectory(game.UserExactSaveLocation).GetFiles();
             Item rootId = oneDriveClient.Drive.Items[latestBackupId].Request().GetAsync().Result;
             // A restore is skipped only when all three values are present, the backup was modified
             // before the last recorded restore (compared in UTC), and the save folder already
@@ -215,7 +217,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             }
 
 
-            Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
+            using Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
             // The temp zip is named after the drive item Id, so each backup gets its own file name
             // under local application data.
             FileInfo zipPath = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\tmpExtractions\\" + latestBackupId + ".zip");
@@ -290,7 +292,11 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
         public void UploadFile(FileInfo file, string destination)
         {
-            throw new NotSupportedException();
+            // The destination is the id of the folder that gets the file under its own name.
+            using (Stream stream = file.OpenRead())
+            {
+                SaveZipFromFileStream(destination, stream, file.Name).Wait();
+            }
         }
 
         public async Task<string> GetDirectoryByParentAndName(string parent, string directoryName)
@@ -389,6 +395,11 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
             //get gamesaves folder
             string gameSavesFolderId = GetDirectoryByParentAndName(string.Empty, Game_Save_Syncer.Properties.Settings.Default.BackupLocation).Result;
+            // No backup folder yet means no backups.
+            if (string.IsNullOrWhiteSpace(gameSavesFolderId))
+            {
+                return backups;
+            }
 
             IItemChildrenCollectionPage userGames = oneDriveClient.Drive.Items[gameSavesFolderId].Children.Request().GetAsync().Result;
             //get all directories of user games:
@@ -444,7 +455,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 return;
             }
 
-            Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
+            using Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
             FileInfo zipPath = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\tmpExtractions\\" + latestBackupId + ".zip");
             Log.Information($"Succesfully downloaded file from one drive into memory");
             using (FileStream fileStream = new FileStream(zipPath.FullName, FileMode.Create, FileAccess.ReadWrite))
@@ -488,7 +499,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
         }
         public void Signout()
         {
-            authenticationProvider.SignOutAsync();
+            authenticationProvider.SignOutAsync().Wait();
+            oneDriveClient = null;
             // The settings view is reset so the UI shows the signed-out state.
             SettingsViewModel settingsViewModel = App.ServiceProvider.GetService<SettingsViewModel>();
             if (settingsViewModel != null)

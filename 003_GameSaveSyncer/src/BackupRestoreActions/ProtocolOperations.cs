@@ -142,6 +142,9 @@ public sealed class ProtocolOperations : IProtocolOperations
             case BackupOptions.GoogleDrive:
                 GoogleDriveActions.UploadFile(file, directoryToUploadTo);
                 break;
+            case BackupOptions.OneDrive:
+                OneDriveActions.UploadFile(file, directoryToUploadTo);
+                break;
             default: throw new Exception("Invalid Backup Option selected");
         }
     }
@@ -260,7 +263,7 @@ public sealed class ProtocolOperations : IProtocolOperations
         }
     }
 
-    public async void SaveJSONFile(object gameSaveInformation, string directory)
+    public async Task SaveJSONFile(object gameSaveInformation, string directory)
     {
         // This file name must match the one GetGameSaveInformationJSON reads, or saved options are
         // never found again.
@@ -288,7 +291,7 @@ public sealed class ProtocolOperations : IProtocolOperations
                     // Rewinding to 0 makes the upload read the JSON from its first byte, not from
                     // the end where serialization left the position.
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    FTPActions.SaveFileStream(memoryStream, directoryToSave);
+                    await FTPActions.SaveFileStream(memoryStream, directoryToSave);
                 }
 
                 break;
@@ -322,7 +325,8 @@ public sealed class ProtocolOperations : IProtocolOperations
         var saveOption = GetProtocol();
         List<GameSaveInformation> gameSaveInformation = new();
         // Any failure, including a missing file or an invalid option, ends in the catch below and
-        // returns an empty list. Callers cannot tell "no file" apart from "no entries".
+        // returns an empty list. Callers cannot tell "no file" apart from "no entries"; failures
+        // other than a missing file are logged.
         try
         {
             switch (saveOption)
@@ -344,9 +348,10 @@ public sealed class ProtocolOperations : IProtocolOperations
                 default: throw new Exception("Invalid Backup Option selected");
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            //Ignore
+            if (ex is not FileNotFoundException)
+                Log.Error($"Could not read {directory}: {ex.Message}");
         }
 
 

@@ -29,18 +29,18 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
             {
                 Log.Information("Attempting to get games from Game Save Syncer server");
                 Log.Information($"Using date: {dateToUse}");
-                var dateUrl = dateToUse.Date.ToString("yyyy/MM/dd");
+                var dateUrl = dateToUse.Date.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
                 fullApiUrl += $"GetWindowsGames?lastupdated={dateUrl}&license={license}";
 
-                var httpClient = new HttpClient
+                using var httpClient = new HttpClient
                 {
                     BaseAddress = new Uri(fullApiUrl),
                     Timeout = new TimeSpan(0, 0, 1, 00)
                 };
-                var response = await httpClient.GetAsync(fullApiUrl);
+                using var response = await httpClient.GetAsync(fullApiUrl);
                 if (response.IsSuccessStatusCode)
                 {
-                    var reader = new StreamReader(response.Content.ReadAsStreamAsync().Result);
+                    using var reader = new StreamReader(response.Content.ReadAsStreamAsync().Result);
                     var apiResponse = reader.ReadToEnd();
                     retGames = JsonConvert.DeserializeObject<List<Game>>(apiResponse);
 

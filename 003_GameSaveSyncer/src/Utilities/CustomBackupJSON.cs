@@ -19,7 +19,8 @@ public static class CustomBackupJSON
     /// </summary>
     public static void SaveToFile(CustomBackupLocation newCustomBackupLocations)
     {
-        var currentUserGameOptions = ReadJsonFile();
+        // A file that cannot be read throws here, so it is not replaced by the new entry alone.
+        var currentUserGameOptions = ReadJsonFile(throwOnError: true);
         var cmb = currentUserGameOptions.FirstOrDefault(c => c.Id == newCustomBackupLocations.Id);
         if (cmb != null)
         {
@@ -52,10 +53,10 @@ public static class CustomBackupJSON
     }
 
     /// <summary>
-    /// Returns an empty collection when the file is missing or cannot be read or parsed, so callers
-    /// never see an exception from here.
+    /// Returns an empty collection when the file is missing, empty or holds "null". A file that
+    /// cannot be read or parsed also gives an empty collection, unless throwOnError is set.
     /// </summary>
-    public static ObservableCollection<CustomBackupLocation> ReadJsonFile()
+    public static ObservableCollection<CustomBackupLocation> ReadJsonFile(bool throwOnError = false)
     {
         var userGameOptions = new ObservableCollection<CustomBackupLocation>();
         try
@@ -65,13 +66,14 @@ public static class CustomBackupJSON
                 return userGameOptions;
             }
 
-            // DeserializeObject returns null for a file holding only "null", and that null is
-            // returned as is.
-            userGameOptions = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<CustomBackupLocation>>(File.ReadAllText(FileLocation));
+            // DeserializeObject returns null for an empty file or one holding only "null".
+            userGameOptions = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<CustomBackupLocation>>(File.ReadAllText(FileLocation)) ?? userGameOptions;
         }
         catch
         {
             Log.Error("Failed to read custom backup locations json file.");
+            if (throwOnError)
+                throw;
         }
         return userGameOptions;
     }

@@ -85,22 +85,22 @@ public static class DirectoryExtractor
         string validDirectory = string.Empty;
         if (directory.Contains("%USERPROFILE%", StringComparison.CurrentCultureIgnoreCase))
         {
-            validDirectory = directory.Replace("%USERPROFILE%", Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+            validDirectory = directory.Replace("%USERPROFILE%", Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), StringComparison.CurrentCultureIgnoreCase);
         }
 
         if (directory.Contains("%LOCALAPPDATA%", StringComparison.CurrentCultureIgnoreCase))
         {
-            validDirectory = directory.Replace("%LOCALAPPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+            validDirectory = directory.Replace("%LOCALAPPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), StringComparison.CurrentCultureIgnoreCase);
         }
 
         if (directory.Contains("%APPDATA%", StringComparison.CurrentCultureIgnoreCase))
         {
-            validDirectory = directory.Replace("%APPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+            validDirectory = directory.Replace("%APPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), StringComparison.CurrentCultureIgnoreCase);
         }
 
         if (directory.Contains("%PROGRAMDATA%", StringComparison.CurrentCultureIgnoreCase))
         {
-            validDirectory = directory.Replace("%PROGRAMDATA%", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            validDirectory = directory.Replace("%PROGRAMDATA%", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), StringComparison.CurrentCultureIgnoreCase);
         }
 
         if (directory.Contains("<Steam-folder>", StringComparison.CurrentCultureIgnoreCase))
@@ -125,12 +125,13 @@ public static class DirectoryExtractor
                 return null;
             }
             validDirectory = localKey.GetValue("InstallPath")?.ToString() + validDirectory;
+            localKey.Dispose();
         }
 
         if (directory.Contains("<Ubisoft-Connect-folder>", StringComparison.CurrentCultureIgnoreCase))
         {
             validDirectory = directory.Replace("<Ubisoft-Connect-folder>", "");
-            var localKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Ubisoft\\Launcher");
+            using var localKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Ubisoft\\Launcher");
             if (localKey == null)
             {
                 return null;
@@ -140,13 +141,14 @@ public static class DirectoryExtractor
 
         if (directory.Contains("HKEY_CURRENT_USER", StringComparison.CurrentCultureIgnoreCase))
         {
-            var subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(directory);
+            // The hive's name is not part of the subkey path under it.
+            using var subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(directory.Replace("HKEY_CURRENT_USER\\", "", StringComparison.CurrentCultureIgnoreCase));
             if (subKey == null)
             {
                 return null;
             }
-            // Opens the whole directory string as a subkey under HKEY_CURRENT_USER and reads its
-            // "saveGameLocation" value.
+            // Opens the rest of the directory string as a subkey under HKEY_CURRENT_USER and reads
+            // its "saveGameLocation" value.
             validDirectory = subKey.GetValue("saveGameLocation").ToString();
         }
 

@@ -286,7 +286,7 @@ public static class FilesAndFolders
                                         for (int i = 0; i < countofKeywords; i++)
                                         {
                                             var userId = saveInfo.UserIds[i];
-                                            appendedSaveLocation = appendedSaveLocation.Replace("<user-id>", userId.ToString());
+                                            appendedSaveLocation = new System.Text.RegularExpressions.Regex("<user-id>").Replace(appendedSaveLocation, userId.ToString(), 1);
                                             appendedSaveLocation = appendedSaveLocation.Replace("<Epic account hexadecimal number>", userId.ToString());
 
                                         }

@@ -14,7 +14,7 @@ public static class GameSaveInformationJSON
 
     public static void SaveToFile(List<GameSaveInformation> gameSaveInformation, string saveLocation)
     {
-        App.ServiceProvider.GetService<IProtocolOperations>().SaveJSONFile(gameSaveInformation, saveLocation);
+        App.ServiceProvider.GetService<IProtocolOperations>().SaveJSONFile(gameSaveInformation, saveLocation).Wait();
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ public static class GameSaveInformationJSON
                 return gameSaveInformation;
             }
 
-            gameSaveInformation = JsonConvert.DeserializeObject<GameSaveInformation>(File.ReadAllText(file.FullName));
+            gameSaveInformation = JsonConvert.DeserializeObject<GameSaveInformation>(File.ReadAllText(file.FullName)) ?? gameSaveInformation;
         }
         catch
         {

@@ -56,11 +56,11 @@ namespace Game_Save_Syncer.Utilities
 
                 foreach (var row in rows)
                 {
-                    var platform = row.Descendants().FirstOrDefault(n => n.Name == "th" && n.Attributes["scope"].Value == "row")?.InnerText;
+                    var platform = row.Descendants().FirstOrDefault(n => n.Name == "th" && n.Attributes["scope"]?.Value == "row")?.InnerText;
                     var cell = row.Descendants().FirstOrDefault(n => n.Name == "td");
                     var savedataLocations = cell?.Descendants()
                         ?.Where(n => n.HasClass("template-infotable-monospace"))
-                        ?.Select(s => s.InnerText)?.ToList();
+                        ?.Select(s => s.InnerText)?.ToList() ?? new List<string>();
 
                     if(savedataLocations.Count == 0)
                     {
@@ -134,7 +134,7 @@ namespace Game_Save_Syncer.Utilities
                 game = game.Replace(' ', '_');
                 using (var client = new HttpClient())
                 {
-                    var url = historyUrl.Replace("{0}", game);
+                    var url = historyUrl.Replace("{0}", Uri.EscapeDataString(game));
                     var task = client.GetStringAsync(url);
                     doc.LoadHtml(task.Result);
                 }
@@ -418,7 +418,7 @@ namespace Game_Save_Syncer.Utilities
                                 {
                                     using (var s = client.GetStreamAsync(downloadURL))
                                     {
-                                        using (var fs = new FileStream(filePath, FileMode.OpenOrCreate))
+                                        using (var fs = new FileStream(filePath, FileMode.Create))
                                         {
                                             s.Result.CopyTo(fs);
                                         }
@@ -439,9 +439,11 @@ namespace Game_Save_Syncer.Utilities
                     return;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log.Error(ex, "Checking for updates failed");
+                if (notifiyIfNoUpdateExists)
+                    MessageBox.Show($"Checking for updates failed: {ex.Message}", "Game Save Syncer - Update check failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -500,12 +502,12 @@ namespace Game_Save_Syncer.Utilities
 
                 var url = $"https://sync-server.example/recentlyUpdatedManualGames/{querystring}";
 
-                var client2 = new HttpClient();
+                using var client2 = new HttpClient();
                 client2.BaseAddress = new Uri(url);
                 client2.Timeout = TimeSpan.FromMinutes(1);
-                var x = await client2.GetAsync(url);
+                using var x = await client2.GetAsync(url);
                 var stream = x.Content.ReadAsStreamAsync();
-                var txt = new StreamReader(stream.Result);
+                using var txt = new StreamReader(stream.Result);
                 var result = txt.ReadToEnd();
 
 
@@ -522,7 +524,7 @@ namespace Game_Save_Syncer.Utilities
             }
             catch (Exception ex)
             {
-                Log.Error($"Unable to fetch latest update information from server", ex);
+                Log.Error(ex, $"Unable to fetch latest update information from server");
             }
         }
     }

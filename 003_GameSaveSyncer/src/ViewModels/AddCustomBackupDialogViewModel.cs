@@ -89,8 +89,16 @@ namespace Game_Save_Syncer.ViewModels
         private void AddUpdate(Window AddCustomBackupWindow)
         {
             // Saves before closing, so the Closed handler in CustomBackupsViewModel rereads a file
-            // that already holds this entry.
-            CustomBackupJSON.SaveToFile(CustomBackupLocation);
+            // that already holds this entry. A save that fails leaves the dialog open.
+            try
+            {
+                CustomBackupJSON.SaveToFile(CustomBackupLocation);
+            }
+            catch (Exception ex)
+            {
+                Growl.Error("Custom Backup " + CustomBackupLocation.Name + " was not saved: " + ex.Message);
+                return;
+            }
             AddCustomBackupWindow.Close();
             Growl.Success("Custom Backup " + CustomBackupLocation.Name + " to has been create.");
         }

@@ -130,7 +130,17 @@ namespace Game_Save_Syncer.ViewModels
 
         private int _selectedBackupOption { get; set; } = Properties.Settings.Default.BackupOption;
 
-        public int SelectedBackupOption { get; set; }
+        public int SelectedBackupOption
+        {
+            get => _selectedBackupOption;
+            set
+            {
+                _selectedBackupOption = value;
+                Properties.Settings.Default.BackupOption = value;
+                Properties.Settings.Default.Save();
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(SelectedBackupOption)));
+            }
+        }
 
 
         /// <summary>
@@ -229,8 +239,9 @@ namespace Game_Save_Syncer.ViewModels
                 }
             } catch (Exception ex)
             {
-                // Exceptions only raise a message; IsConnected and ConnectedColor keep their
-                // previous values.
+                // A failed connection also clears the connected state of an earlier test.
+                IsConnected = false;
+                ConnectedColor = new SolidColorBrush(Colors.Red);
                 HandyControl.Controls.Growl.Error($"Connection to {FTPAddress} failed because {ex.Message}", "");
             }
         }

@@ -131,8 +131,9 @@ namespace Game_Save_Syncer.ViewModels
                 // finishes synchronously would leave the spinner shown.
                 backupBackgroundJob.BackupSpecifiedGames(new List<UserGame> { SelectedItem });
 
-                // A handler is added on every backup and never removed, so repeated backups stack
-                // subscriptions to the same job.
+                // The handler is removed before it is added, so repeated backups keep one
+                // subscription to the job.
+                backupBackgroundJob.BackgroundJobCompletedEventHandler -= BackupBackgroundJob_BackgroundJobCompletedEventHandler;
                 backupBackgroundJob.BackgroundJobCompletedEventHandler += BackupBackgroundJob_BackgroundJobCompletedEventHandler;
             }
         }
@@ -148,8 +149,9 @@ namespace Game_Save_Syncer.ViewModels
             {
                 _mainWindowViewModel.ShowSpinner = true;
                 restoreGamesBackgroundJob.RestoreSpecificGames(new List<UserGame> { SelectedItem }, false);
-                // Same ordering and stacking of subscriptions as in BackupGame; false is passed
-                // through to RestoreSpecificGames.
+                // Same ordering and single subscription as in BackupGame; false is passed through
+                // to RestoreSpecificGames.
+                restoreGamesBackgroundJob.BackgroundJobCompletedEventHandler -= RestoreGamesBackgroundJob_BackgroundJobCompletedEventHandler;
                 restoreGamesBackgroundJob.BackgroundJobCompletedEventHandler += RestoreGamesBackgroundJob_BackgroundJobCompletedEventHandler; ;
             }
         }

@@ -375,8 +375,9 @@ public class HomeViewModel : BindableBase
             GameBackups = _protocolOperations.GetGameBackupInfo();
 
             // Only the games in FilteredUserGames are updated, so games hidden by an active search
-            // keep their previous BackupData until the next call with no filter.
-            foreach (var game in FilteredUserGames)
+            // keep their previous BackupData until the next call with no filter. A copy is walked,
+            // so ignoring a game meanwhile does not break the loop.
+            foreach (var game in FilteredUserGames.ToList())
             {
                 if (GameBackups != null)
                 {
@@ -490,12 +491,12 @@ public class HomeViewModel : BindableBase
             foreach (var userGameOption in userGameOptions)
             {
                 // A save path is removed from every option that lists it; when several match,
-                // unignoredGame ends up as the last match found in GameSavesIgnored.
+                // unignoredGame stays the first match found in GameSavesIgnored.
                 if (userGameOption.GameSavesToIgnore.Contains(userGameSave))
                 {
                     userGameOption.GameSavesToIgnore.Remove(userGameSave);
 
-                    unignoredGame = GameSavesIgnored.FirstOrDefault(ug => ug.UserExactSaveLocation == userGameSave);
+                    unignoredGame = GameSavesIgnored.FirstOrDefault(ug => ug.UserExactSaveLocation == userGameSave) ?? unignoredGame;
                     if (unignoredGame != null)
                     {
                         GameSavesIgnored.Remove(unignoredGame);
@@ -509,7 +510,8 @@ public class HomeViewModel : BindableBase
 
         // Starts a search for this one game by name so the unignored save comes back into the
         // found list through the find job rather than being re-added here.
-        _findGamesBackgroundJob.FindSpecificGame(unignoredGame.Game.Name);
+        if (unignoredGame != null)
+            _findGamesBackgroundJob.FindSpecificGame(unignoredGame.Game.Name);
     }
 
     private void RefreshMasterDb()

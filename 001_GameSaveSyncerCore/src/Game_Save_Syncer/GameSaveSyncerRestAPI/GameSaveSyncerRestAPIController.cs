@@ -32,7 +32,7 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
                 // The endpoint name is appended to baseUrl and GameUrl, so the final path is
                 // "/Games/AddNewGame".
                 var url = baseUrl + GameUrl + "AddNewGame";
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.BaseAddress = new Uri(url);
                 // A one minute limit, so an unreachable server makes the await throw and lands in
                 // the catch below instead of hanging.
@@ -40,12 +40,12 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
                 // The body is the whole Game as JSON, so the JsonProperty names on Game and
                 // GameSaveLocation are the field names the server receives.
                 var stringContent = new StringContent(JsonConvert.SerializeObject(game), Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(url, stringContent);
+                using var response = await client.PostAsync(url, stringContent);
                 if (response.IsSuccessStatusCode)
                 {
                     // Blocks on the content stream with Result inside an async method; a read
                     // failure here is still caught by the catch below.
-                    StreamReader reader = new StreamReader(response.Content.ReadAsStreamAsync().Result);
+                    using StreamReader reader = new StreamReader(response.Content.ReadAsStreamAsync().Result);
                     query = JsonConvert.DeserializeObject<Game>(reader.ReadToEnd());
                 }
                 else
