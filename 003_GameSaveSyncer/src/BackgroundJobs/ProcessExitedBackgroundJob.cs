@@ -45,10 +45,8 @@ namespace Game_Save_Syncer.BackgroundJobs
                 // them the watcher is never started.
                 if (principal.IsInRole(WindowsBuiltInRole.Administrator))
                 {
-                    // The watcher is kept in a field so a later start or StopBackgroundWorker stops
-                    // it; the DoWork method returns right after starting it.
-                    WMIEwatcher?.Stop();
-                    WMIEwatcher?.Dispose();
+                    // The watcher is kept in a field so StopBackgroundWorker can stop it; the DoWork
+                    // method returns right after starting it.
                     WMIEwatcher = new ManagementEventWatcher("SELECT * FROM Win32_ProcessStartTrace");
                     WMIEwatcher.EventArrived += new EventArrivedEventHandler(processStartEvent_EventArrived);
                     WMIEwatcher.Start();
@@ -147,7 +145,11 @@ namespace Game_Save_Syncer.BackgroundJobs
         public void StartBackgroundWorker()
         {
             if (Settings.Default.BackupGamesWhenGamesExits)
+            {
+                // An earlier watcher is stopped first, so a second start adds no second one.
+                StopBackgroundWorker();
                 ProcessExitedBackgroundWorker.RunWorkerAsync();
+            }
         }
 
         public void StopBackgroundWorker()
