@@ -48,13 +48,12 @@ namespace Game_Save_Syncer
 
             setUpGameSyncApplication(services);
 
-            var fileLocation = Constants.TMPDirectory;
             // The minimum level is Information, and it overrides the sink's Verbose, so Debug
             // events are not written. Files roll daily or at 1 GiB (1_073_741_824 bytes), and the
             // newest 31 are kept. shared allows more than one process to write to the same file.
             Log.Logger = new LoggerConfiguration()
                 .MinimumLevel.Information()
-                .WriteTo.File($"{fileLocation}\\Logs\\log.txt", LogEventLevel.Verbose, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", fileSizeLimitBytes: 1_073_741_824, rollingInterval: RollingInterval.Day, rollOnFileSizeLimit: true, shared: true, retainedFileCountLimit: 31)
+                .WriteTo.File($"{Constants.TMPDirectory}\\Logs\\log.txt", LogEventLevel.Verbose, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", fileSizeLimitBytes: 1_073_741_824, rollingInterval: RollingInterval.Day, rollOnFileSizeLimit: true, shared: true, retainedFileCountLimit: 31)
                 .CreateLogger();
         }
 

@@ -13,6 +13,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Windows.Threading;
 using Game_Save_Syncer.Utilities;
+using Game_Save_Syncer.ViewModels;
 
 namespace Game_Save_Syncer
 {
@@ -49,10 +50,9 @@ namespace Game_Save_Syncer
 
             try
             {
-                // The values are 0 to follow Windows, 1 for Light and 2 for Dark. Any other value
-                // leaves the current theme as it is.
-                int val = Settings.Default.SelectedUserThemeSetting;
-                if (val == 0)
+                // Any value outside ApplicationThemeSetting leaves the current theme as it is.
+                var themeSetting = (SettingsViewModel.ApplicationThemeSetting)Settings.Default.SelectedUserThemeSetting;
+                if (themeSetting == SettingsViewModel.ApplicationThemeSetting.SystemDefault)
                 {
                     // A missing value yields -1, which gives Light. A missing key returns null,
                     // and the int cast then throws, which the catch turns into Light.
@@ -61,11 +61,11 @@ namespace Game_Save_Syncer
                     else
                         ThemeManager.Current.ApplicationTheme = ApplicationTheme.Light;
                 }
-                if (val == 2)
+                if (themeSetting == SettingsViewModel.ApplicationThemeSetting.Dark)
                 {
                     ThemeManager.Current.ApplicationTheme = ApplicationTheme.Dark;
                 }
-                if (val == 1)
+                if (themeSetting == SettingsViewModel.ApplicationThemeSetting.Light)
                 {
                     ThemeManager.Current.ApplicationTheme = ApplicationTheme.Light;
                 }

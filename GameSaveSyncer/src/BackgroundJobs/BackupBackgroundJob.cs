@@ -127,7 +127,6 @@ namespace Game_Save_Syncer.BackgroundJobs
                         item.GameContextMenuActions.ForEach(c => c.IsEnabled = true);
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
                     }
-                    var mainWindow = App.ServiceProvider.GetService<MainWindow>();
                 }
             }
         }
@@ -333,7 +332,6 @@ namespace Game_Save_Syncer.BackgroundJobs
                 var duplicatedSavedGames = userGames.Where(u => u.Game.Name == userGame.Game.Name && u.UserExactSaveLocation != userGame.UserExactSaveLocation).ToList();
                 if (duplicatedSavedGames != null && duplicatedSavedGames.Count >= 1)
                 {
-                    var saveLocations = duplicatedSavedGames.Select(d => d.UserExactSaveLocation).ToList();
                     var mostRecentDate = DateTime.MinValue;
                     UserGame mostRecentGame = null;
                     foreach (var duplicatedSavedGame in duplicatedSavedGames)

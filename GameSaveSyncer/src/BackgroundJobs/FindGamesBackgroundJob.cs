@@ -42,7 +42,7 @@ namespace Game_Save_Syncer.BackgroundJobs
         /// <summary>
         /// Covers are stored per user under LocalApplicationData, one PNG for each game id.
         /// </summary>
-        private string fileDirectoryToSaveImagesTo = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\covers\\";
+        private string fileDirectoryToSaveImagesTo = Constants.TMPDirectory + "\\covers\\";
         public FindGamesBackgroundJob(IDbRepository dbRepository, IProtocolOperations protocolOperations)
         {
             FindGamesBackgroundWorker.DoWork += findGamesBackgroundWorker_DoWork;

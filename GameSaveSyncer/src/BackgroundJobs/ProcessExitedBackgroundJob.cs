@@ -69,7 +69,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                     // WMI reports names with ".exe", while catalogue process names and
                     // GetProcessesByName use the name without it. Note that Replace removes ".exe"
                     // anywhere in the name and is case-sensitive.
-                    processName = ((String)processName).Replace(".exe", "");
+                    processName = processName.Replace(".exe", "");
 
                     if (!string.IsNullOrEmpty(processName))
                     {

@@ -154,8 +154,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                 }
 
 
-                RestoreGamesWithErrorMessage message = RestoreGames(games);
-                e.Result = message;
+                e.Result = RestoreGames(games);
             }
         }
 

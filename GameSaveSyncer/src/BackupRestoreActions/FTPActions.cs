@@ -101,7 +101,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 {
                     await ftpClient.Connect(token);
 
-                    var ftpUpload = await ftpClient.UploadStream(memoryStream, directoryToUpload, FtpRemoteExists.Overwrite, true);
+                    await ftpClient.UploadStream(memoryStream, directoryToUpload, FtpRemoteExists.Overwrite, true);
 
                     return;
                 }
@@ -135,7 +135,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             {
                 client.Connect();
 
-                foreach (FtpListItem item in client.GetListing(directoryToCheck, (FtpListOption)128))
+                foreach (FtpListItem item in client.GetListing(directoryToCheck, FtpListOption.Recursive))
                 {
                     switch (item.Type)
                     {
@@ -177,7 +177,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             {
                 client.Connect();
 
-                foreach (FtpListItem item in client.GetListing(directory, (FtpListOption)128))
+                foreach (FtpListItem item in client.GetListing(directory, FtpListOption.Recursive))
                 {
                     switch (item.Type)
                     {
@@ -214,8 +214,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
             if (ftpLatestBackup.Type == FtpObjectType.File)
             {
-                DirectoryInfo tempExtractLocation = new System.IO.DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
-                    + "\\Miravio_Software_LLC\\tmpExtractions\\");
+                DirectoryInfo tempExtractLocation = new System.IO.DirectoryInfo(Constants.TMPDirectory + "\\tmpExtractions\\");
                 Dictionary<string, List<string>> existingSaveLocation = DoesDirectoryExists(game.UserExactSaveLocation);
 
                 if(existingSaveLocation == null || existingSaveLocation.Count == 0)
@@ -270,8 +269,6 @@ namespace Game_Save_Syncer.BackupRestoreActions
         {
             FTPSettings ftpSettings = new FTPSettings();
 
-            List<FtpListItem> FtpItems = new List<FtpListItem>();
-
             using (FtpClient client = new FtpClient(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt),
                 ftpSettings.FTPPort))
             {
@@ -286,7 +283,6 @@ namespace Game_Save_Syncer.BackupRestoreActions
         {
             FTPSettings ftpSettings = new();
             RemoteFolderPath = SwitchBackwardsSlashToForwards(RemoteFolderPath);
-            List<FtpListItem> FtpItems = new();
 
             using (FtpClient client = new(ftpSettings.FTPAddress, ftpSettings.FTPUserName, ftpSettings.FTPPassword.Unprotect(ftpSettings.FTPSalt),
                 ftpSettings.FTPPort))

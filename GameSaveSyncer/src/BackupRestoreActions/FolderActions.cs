@@ -122,9 +122,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             listOfAllBackups.AddRange(files);
             // Newest by last write time wins across both folders and zips; an empty directory
             // yields null.
-            var dirToUploadFrom = listOfAllBackups.OrderByDescending(d => d.LastWriteTimeUtc).FirstOrDefault();
-
-            return dirToUploadFrom;
+            return listOfAllBackups.OrderByDescending(d => d.LastWriteTimeUtc).FirstOrDefault();
         }
 
         public void RestoreGameSave(dynamic latestBackup, UserGame game)

@@ -220,7 +220,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             using Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
             // The temp zip is named after the drive item Id, so each backup gets its own file name
             // under local application data.
-            FileInfo zipPath = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\tmpExtractions\\" + latestBackupId + ".zip");
+            FileInfo zipPath = new FileInfo(Constants.TMPDirectory + "\\tmpExtractions\\" + latestBackupId + ".zip");
             Log.Information($"Succesfully downloaded file from one drive into memory");
             using (FileStream fileStream = new FileStream(zipPath.FullName, FileMode.Create, FileAccess.ReadWrite))
             {
@@ -456,7 +456,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             }
 
             using Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
-            FileInfo zipPath = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\tmpExtractions\\" + latestBackupId + ".zip");
+            FileInfo zipPath = new FileInfo(Constants.TMPDirectory + "\\tmpExtractions\\" + latestBackupId + ".zip");
             Log.Information($"Succesfully downloaded file from one drive into memory");
             using (FileStream fileStream = new FileStream(zipPath.FullName, FileMode.Create, FileAccess.ReadWrite))
             {

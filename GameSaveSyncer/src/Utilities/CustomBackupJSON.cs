@@ -11,7 +11,7 @@ namespace Game_Save_Syncer.Utilities;
 /// </summary>
 public static class CustomBackupJSON
 {
-    public static string FileLocation = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\customBackupLocations.json";
+    public static string FileLocation = Constants.TMPDirectory + "\\customBackupLocations.json";
 
     /// <summary>
     /// Replaces the entry with the same Id, or adds the location when there is none; the whole list

@@ -11,7 +11,7 @@ namespace Game_Save_Syncer.Utilities;
 /// </summary>
 public static class UserGameOptionJson
 {
-    public static string FileLocation = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Miravio_Software_LLC\\userGameOptions.json";
+    public static string FileLocation = Constants.TMPDirectory + "\\userGameOptions.json";
 
     /// <summary>
     /// The game's entry in the given options (read from the file when null), else a new one with

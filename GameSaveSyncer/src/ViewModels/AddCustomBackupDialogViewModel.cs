@@ -78,7 +78,7 @@ namespace Game_Save_Syncer.ViewModels
         /// </summary>
         public bool ShowCustomBackupLocation
         {
-            get { return !(Properties.Settings.Default.BackupOption == 1 || Properties.Settings.Default.BackupOption == 2); }
+            get { return !(Properties.Settings.Default.BackupOption == (int)BackupOptions.GoogleDrive || Properties.Settings.Default.BackupOption == (int)BackupOptions.OneDrive); }
         }
 
         public AddCustomBackupDialogViewModel()
@@ -165,10 +165,10 @@ namespace Game_Save_Syncer.ViewModels
             switch (backupParameter)
             {
                 case "BackupLocation":
-                    CustomBackupLocation.FileOrDirectoryToBackup = fileOrFolderPath.ToString();
+                    CustomBackupLocation.FileOrDirectoryToBackup = fileOrFolderPath;
                     break;
                 case "BackupDestination":
-                    CustomBackupLocation.BackupLocation = fileOrFolderPath.ToString();
+                    CustomBackupLocation.BackupLocation = fileOrFolderPath;
                     break;
             }
         }

@@ -298,8 +298,7 @@ public class HomeViewModel : BindableBase
         // while its job runs.
         userGame.GameContextMenuActions.ForEach(c => c.IsEnabled = false);
         _mainWindowViewModel.ShowSpinner = true;
-        List<UserGame> games = [userGame];
-        _backupBackgroundJob.BackupSpecifiedGames(games);
+        _backupBackgroundJob.BackupSpecifiedGames([userGame]);
     }
 
     private void RestoreGame(UserGame userGame)
@@ -308,8 +307,7 @@ public class HomeViewModel : BindableBase
         userGame.GameBeingRestored = true;
         userGame.GameContextMenuActions.ForEach(c => c.IsEnabled = false);
         _mainWindowViewModel.ShowSpinner = true;
-        List<UserGame> games = [userGame];
-        _restoreGamesBackgroundJob.RestoreSpecificGames(games);
+        _restoreGamesBackgroundJob.RestoreSpecificGames([userGame]);
     }
 
     private void StartBackup()

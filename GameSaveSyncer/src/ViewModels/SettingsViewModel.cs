@@ -58,10 +58,10 @@ public class SettingsViewModel : BindableBase
     private bool _useAdvancedRestoreOptions { get; set; } = Settings.Default.UseAdvancedRestoreOptions;
 
     /// <summary>
-    /// Values 3 and 4 are left out of the choices offered.
+    /// Dropbox and FTP are left out of the choices offered.
     /// </summary>
     private List<BackupOptions> _backupOptions = Enum.GetValues<BackupOptions>()
-        .Where(o => (int)o != 4 && (int)o != 3).ToList();
+        .Where(o => o != BackupOptions.FTP && o != BackupOptions.Dropbox).ToList();
     private int _selectedBackupOption { get; set; } = Settings.Default.BackupOption;
     public List<DriveInfo> DrivesLocalOnComputer { get; } = DriveInfo.GetDrives().ToList();
     public ObservableCollection<CustomDriveInfoCheckbox> DrivesOnComputerCheckBoxs { get; set; } = new ObservableCollection<CustomDriveInfoCheckbox>();
@@ -114,7 +114,7 @@ public class SettingsViewModel : BindableBase
         
         // The sign-in state is restored only for the provider that matches the saved backup
         // option.
-        if (Settings.Default.BackupOption == 1)
+        if (Settings.Default.BackupOption == (int)BackupOptions.GoogleDrive)
         {
             if (GoogleDriveActions.IsAuthenticated())
             {
@@ -129,7 +129,7 @@ public class SettingsViewModel : BindableBase
             }
         }
 
-        if (Settings.Default.BackupOption == 2)
+        if (Settings.Default.BackupOption == (int)BackupOptions.OneDrive)
         {           
             if (OneDriveActions.IsAuthenticated())
             {
@@ -404,8 +404,8 @@ public class SettingsViewModel : BindableBase
             // Options 1 and 2 are the ones the constructor pairs with Google Drive and OneDrive.
             // The location is written straight to settings, so _backupLocation in this view model
             // keeps its old value, and the home view is not told to recompute.
-            if (_selectedBackupOption == 1 ||
-                _selectedBackupOption == 2)
+            if (_selectedBackupOption == (int)BackupOptions.GoogleDrive ||
+                _selectedBackupOption == (int)BackupOptions.OneDrive)
             {
                 Settings.Default.BackupLocation = "Game Save Syncer";
             }

@@ -72,7 +72,7 @@ namespace GameSaveSyncerCore.Models
             {
                 if (string.IsNullOrWhiteSpace(Publishers))
                     return null;
-                return $"{Publishers.Replace("Company:", "")}";
+                return Publishers.Replace("Company:", "");
             }
         }
 
@@ -97,8 +97,7 @@ namespace GameSaveSyncerCore.Models
                 if (string.IsNullOrWhiteSpace(Developers))
                     return null;
                 string cleanText = Developers.Replace("Company:", "");
-                string formattedString = $"Developer: {cleanText}";
-                return formattedString;
+                return $"Developer: {cleanText}";
             }
         }
 

@@ -100,8 +100,7 @@ namespace GameSaveSyncerCore.Models
         public event PropertyChangedEventHandler? PropertyChanged;
 
         /// <summary>
-        /// Only BsonIgnore is set, so EF Core still treats this read-only property as a column. It
-        /// uses the same folder as Constants.TMPDirectory, so keep the two in step.
+        /// Only BsonIgnore is set, so EF Core still treats this read-only property as a column.
         /// </summary>
         [BsonIgnore]
         public string LocalCoverSaveLocation
@@ -109,7 +108,7 @@ namespace GameSaveSyncerCore.Models
             get
             {
                 // For example, GameId 42 gives "…\\covers\\42.png", one cover per game id.
-                return $"{Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}\\Miravio_Software_LLC\\covers\\{GameId}.png";
+                return $"{Constants.TMPDirectory}\\covers\\{GameId}.png";
             }
         }
 
