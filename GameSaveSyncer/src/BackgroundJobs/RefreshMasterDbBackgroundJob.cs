@@ -32,7 +32,7 @@ namespace Game_Save_Syncer.BackgroundJobs
         public RefreshMasterDbBackgroundJob(IDbRepository userDbRepository)
         {
             this.refreshMasterDBBackgroundWorker.DoWork += (sender, e) => RefreshMasterDBBackgroundWorker_DoWork(sender, e);
-            this.refreshMasterDBBackgroundWorker.RunWorkerCompleted += this.RefreshMasterDBBackgroundWorkerBackgroundWorker_RunWorkerCompleted;
+            this.refreshMasterDBBackgroundWorker.RunWorkerCompleted += this.RefreshMasterDBBackgroundWorker_RunWorkerCompleted;
 
             this._dbRepository = userDbRepository;
         }
@@ -79,7 +79,7 @@ namespace Game_Save_Syncer.BackgroundJobs
             }
         }
 
-        private void RefreshMasterDBBackgroundWorkerBackgroundWorker_RunWorkerCompleted(object? sender,
+        private void RefreshMasterDBBackgroundWorker_RunWorkerCompleted(object? sender,
             RunWorkerCompletedEventArgs e)
         {
             // The completed text is set and then hidden right away, so it is never visible.

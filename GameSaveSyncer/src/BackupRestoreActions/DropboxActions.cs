@@ -12,7 +12,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using UserGameSettings = Game_Save_Syncer.Properties.Settings;
+using Settings = Game_Save_Syncer.Properties.Settings;
 
 namespace Game_Save_Syncer.BackupRestoreActions
 {
@@ -63,7 +63,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                     HttpClient = httpClient
                 };
 
-                var dbx = new DropboxClient(UserGameSettings.Default.OneDriveAccessToken, UserGameSettings.Default.OneDriveRefreshToken, ApiKey, ApiSecret, config);
+                var dbx = new DropboxClient(Settings.Default.OneDriveAccessToken, Settings.Default.OneDriveRefreshToken, ApiKey, ApiSecret, config);
 
                 await this.GetCurrentAccount(dbx);
 
@@ -89,7 +89,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 Console.WriteLine("Attempting to try again with include_granted_scopes");
                 accessToken = await this.AcquireAccessToken(newScopes, IncludeGrantedScopes.User);
 
-                dbx = new DropboxClient(UserGameSettings.Default.OneDriveAccessToken, UserGameSettings.Default.OneDriveRefreshToken, ApiKey, ApiSecret, config);
+                dbx = new DropboxClient(Settings.Default.OneDriveAccessToken, Settings.Default.OneDriveRefreshToken, ApiKey, ApiSecret, config);
 
                 await this.GetCurrentAccount(dbx);
                 this.DropboxClient = dbx;
@@ -111,8 +111,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
         private async Task<string> AcquireAccessToken(string[] scopeList, IncludeGrantedScopes includeGrantedScopes)
         {
-            var token = UserGameSettings.Default.OneDriveAccessToken;
-            var refreshToken = UserGameSettings.Default.OneDriveRefreshToken;
+            var token = Settings.Default.OneDriveAccessToken;
+            var refreshToken = Settings.Default.OneDriveRefreshToken;
             if (string.IsNullOrEmpty(token))
             {
                 try
@@ -156,7 +156,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                         Console.WriteLine("RefreshToken received");
 
                         // Store for later
-                        UserGameSettings.Default.OneDriveRefreshToken = refreshToken;
+                        Settings.Default.OneDriveRefreshToken = refreshToken;
                     }
 
                     if (tokenResult.ExpiresAt != null)
@@ -170,8 +170,8 @@ namespace Game_Save_Syncer.BackupRestoreActions
                     }
 
                     // Store for later
-                    UserGameSettings.Default.OneDriveAccessToken = token;
-                    UserGameSettings.Default.Save();
+                    Settings.Default.OneDriveAccessToken = token;
+                    Settings.Default.Save();
 
                     http.Stop();
 

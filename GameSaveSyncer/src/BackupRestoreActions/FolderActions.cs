@@ -8,7 +8,6 @@ using Directory = System.IO.Directory;
 using Game_Save_Syncer.Properties;
 using Game_Save_Syncer.Utilities;
 using Newtonsoft.Json;
-using FileAndFolders = Game_Save_Syncer.Utilities.FilesAndFolders;
 using System;
 using System.Collections.Generic;
 
@@ -160,7 +159,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
                             ZipFile.ExtractToDirectory(latestZipBackup.FullName, tmpDirectory.FullName, true);
 
-                            FileAndFolders.CopyFilesRecursively(tmpDirectory.FullName, folder);
+                            FilesAndFolders.CopyFilesRecursively(tmpDirectory.FullName, folder);
 
                             if (tmpDirectory.Exists)
                                 tmpDirectory.Delete(true);
@@ -204,7 +203,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                     foreach (string folder in usersDir.Keys)
                     {
                         if (!String.IsNullOrWhiteSpace(folder))
-                            FileAndFolders.CopyFilesRecursively(latestDirectoryBackup.FullName, folder);
+                            FilesAndFolders.CopyFilesRecursively(latestDirectoryBackup.FullName, folder);
                     }
                 }
             }
@@ -217,7 +216,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
         public List<GameBackup> GetGameBackupInfo()
         {
-            return FileAndFolders.GetGameBackupInfo();
+            return FilesAndFolders.GetGameBackupInfo();
         }
 
         /// <summary>
@@ -264,7 +263,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
                     ZipFile.ExtractToDirectory(latestZipBackup.FullName, tmpDirectory.FullName, true);
 
-                    FileAndFolders.CopyFilesRecursively(tmpDirectory.FullName, locationToRestoreTo);
+                    FilesAndFolders.CopyFilesRecursively(tmpDirectory.FullName, locationToRestoreTo);
 
                     if (tmpDirectory.Exists)
                         tmpDirectory.Delete(true);

@@ -92,7 +92,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 {
                     settingsViewModel.GoogleDriveAuthenticated = true;
                     settingsViewModel.GoogleDriveVerifiedEmail = userinfo.Email;
-                    settingsViewModel.VeifiedUserImage = userinfo.Picture;
+                    settingsViewModel.VerifiedUserImage = userinfo.Picture;
                 }
             }
 
@@ -168,7 +168,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             {
                 settingsViewModel.GoogleDriveAuthenticated = false;
                 settingsViewModel.GoogleDriveVerifiedEmail = string.Empty;
-                settingsViewModel.VeifiedUserImage = string.Empty;
+                settingsViewModel.VerifiedUserImage = string.Empty;
             }
         }
 

@@ -321,7 +321,7 @@ namespace Game_Save_Syncer.Utilities
 
             return null;
         }
-        public static void CheckForUpdate(bool notifiyIfNoUpdateExists = false)
+        public static void CheckForUpdate(bool notifyIfNoUpdateExists = false)
         {
             var doc = new HtmlDocument();
             try
@@ -370,7 +370,7 @@ namespace Game_Save_Syncer.Utilities
                 Game_Save_Syncer.Properties.Settings.Default.LastUpdateCheck = DateTime.UtcNow.Date;
                 Game_Save_Syncer.Properties.Settings.Default.Save();
 
-                if (!isUpdateAvailable && !notifiyIfNoUpdateExists)
+                if (!isUpdateAvailable && !notifyIfNoUpdateExists)
                 {
                     return;
                 }
@@ -385,7 +385,7 @@ namespace Game_Save_Syncer.Utilities
                     buttons = MessageBoxButton.YesNo;
                     image = MessageBoxImage.Information;
                 }
-                else if (notifiyIfNoUpdateExists)
+                else if (notifyIfNoUpdateExists)
                 {
                     message = $"No new updates available";
                     caption += $"No Updates";
@@ -442,7 +442,7 @@ namespace Game_Save_Syncer.Utilities
             catch (Exception ex)
             {
                 Log.Error(ex, "Checking for updates failed");
-                if (notifiyIfNoUpdateExists)
+                if (notifyIfNoUpdateExists)
                     MessageBox.Show($"Checking for updates failed: {ex.Message}", "Game Save Syncer - Update check failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }

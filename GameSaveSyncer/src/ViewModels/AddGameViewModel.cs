@@ -21,7 +21,7 @@ namespace Game_Save_Syncer.ViewModels
         public string SaveLocation { get; set; }
 
         private IDbRepository dbRepository { get; set; }
-        private IFindGamesBackgroundJob findGamesBackgroundJob1 { get; set; }
+        private IFindGamesBackgroundJob findGamesBackgroundJob { get; set; }
 
 
         public GameSaveLocation Game { get; set; } = new GameSaveLocation();
@@ -34,7 +34,7 @@ namespace Game_Save_Syncer.ViewModels
         {
             AddGameData = new DelegateCommand(AddGameDataToDatabase);
             this.dbRepository = dbRepo;
-            this.findGamesBackgroundJob1 = findGamesBackgroundJob;
+            this.findGamesBackgroundJob = findGamesBackgroundJob;
         }
 
         private void AddGameDataToDatabase()
@@ -58,7 +58,7 @@ namespace Game_Save_Syncer.ViewModels
                     dbRepository.AddGameOrUpdate(gameData);
                 }
 
-                findGamesBackgroundJob1.FindSpecificGame(gameData.Name);
+                findGamesBackgroundJob.FindSpecificGame(gameData.Name);
             }
         }
 

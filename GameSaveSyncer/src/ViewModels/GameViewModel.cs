@@ -59,7 +59,7 @@ namespace Game_Save_Syncer.ViewModels
             get => new DelegateCommand<object>((gameSave) => { RestoreGameForSpecificSave((GameSaveLocation)gameSave); });
         }
 
-        private Visibility _advancedContextMenuVisibiltiy { get; set; } = Visibility.Collapsed;
+        private Visibility _advancedContextMenuVisibility { get; set; } = Visibility.Collapsed;
         /// <summary>
         /// The assigned value is ignored; the setter only re-reads UseAdvancedRestoreOptions and
         /// raises change notification, so setting any value refreshes visibility after the setting
@@ -67,17 +67,17 @@ namespace Game_Save_Syncer.ViewModels
         /// </summary>
         public Visibility AdvancedContextMenuVisibility
         {
-            get => _advancedContextMenuVisibiltiy;
+            get => _advancedContextMenuVisibility;
             set
             {
                 if (Properties.Settings.Default.UseAdvancedRestoreOptions)
                 {
-                    _advancedContextMenuVisibiltiy = Visibility.Visible;
+                    _advancedContextMenuVisibility = Visibility.Visible;
 
                 }
                 else
                 {
-                    _advancedContextMenuVisibiltiy = Visibility.Collapsed;
+                    _advancedContextMenuVisibility = Visibility.Collapsed;
                 }
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(AdvancedContextMenuVisibility)));
             }
@@ -95,12 +95,12 @@ namespace Game_Save_Syncer.ViewModels
 
             if (Properties.Settings.Default.UseAdvancedRestoreOptions)
             {
-                _advancedContextMenuVisibiltiy = Visibility.Visible;
+                _advancedContextMenuVisibility = Visibility.Visible;
 
             }
             else
             {
-                _advancedContextMenuVisibiltiy = Visibility.Collapsed;
+                _advancedContextMenuVisibility = Visibility.Collapsed;
             }
             _mainWindowViewModel = mainWindowViewModel;
         }

@@ -175,11 +175,11 @@ public class HomeViewModel : BindableBase
         }
     }
 
-    public HomeViewModel(MainWindowViewModel mainWindowViewModel = null, IBackupBackgroundJob backupBackgroundgroundjob = null, 
+    public HomeViewModel(MainWindowViewModel mainWindowViewModel = null, IBackupBackgroundJob backupBackgroundJob = null, 
         IFindGamesBackgroundJob findGamesBackgroundJob = null, IRestoreGamesBackgroundJob restoreGamesBackgroundJob = null,
         IRefreshMasterDbBackgroundJob refreshMasterDbBackgroundJob = null, IDbRepository dbRepository = null, IProcessExitedBackgroundJob processExitedBackgroundJob = null, IProtocolOperations protocolOperations = null)
     {
-        _backupBackgroundJob = backupBackgroundgroundjob;
+        _backupBackgroundJob = backupBackgroundJob;
         _findGamesBackgroundJob = findGamesBackgroundJob;
         _restoreGamesBackgroundJob = restoreGamesBackgroundJob;
         _refreshMasterDbBackgroundJob = refreshMasterDbBackgroundJob;

@@ -64,10 +64,10 @@ public class SettingsViewModel : BindableBase
         .Where(o => o != BackupOptions.FTP && o != BackupOptions.Dropbox).ToList();
     private int _selectedBackupOption { get; set; } = Settings.Default.BackupOption;
     public List<DriveInfo> DrivesLocalOnComputer { get; } = DriveInfo.GetDrives().ToList();
-    public ObservableCollection<CustomDriveInfoCheckbox> DrivesOnComputerCheckBoxs { get; set; } = new ObservableCollection<CustomDriveInfoCheckbox>();
+    public ObservableCollection<CustomDriveInfoCheckbox> DrivesOnComputerCheckBoxes { get; set; } = new ObservableCollection<CustomDriveInfoCheckbox>();
     private bool _scheduleBackups = Settings.Default.ScheduleBackups;
     private string _cronJobScheduleString = Settings.Default.CronJobScheduleString;
-    private bool _schedulRestoress = Settings.Default.ScheduleRestores;
+    private bool _scheduleRestores = Settings.Default.ScheduleRestores;
     private string _cronJobRestoreScheduleString = Settings.Default.CronJobRestoreScheduleString;
 
     private bool _findGamesByInstallFolder = Settings.Default.FindGamesByInstallFolder;
@@ -95,19 +95,19 @@ public class SettingsViewModel : BindableBase
         
         
         foreach(var drive in DrivesLocalOnComputer)
-            DrivesOnComputerCheckBoxs.Add(new CustomDriveInfoCheckbox{DriveInfo = drive, IsSelected = drivesToFindInstalledGameIn.Count() < 1});
+            DrivesOnComputerCheckBoxes.Add(new CustomDriveInfoCheckbox{DriveInfo = drive, IsSelected = drivesToFindInstalledGameIn.Count() < 1});
         
         // Only drives still on this machine are ticked; stored names with no match are ignored.
         // They drop out of the setting the next time a checkbox changes.
         if(drivesToFindInstalledGameIn is not null && drivesToFindInstalledGameIn.Count() >= 1)
             foreach (var drive in drivesToFindInstalledGameIn)
             {
-                var driveCheckBox = DrivesOnComputerCheckBoxs.FirstOrDefault(c => c.DriveInfo.Name.Equals(drive));
+                var driveCheckBox = DrivesOnComputerCheckBoxes.FirstOrDefault(c => c.DriveInfo.Name.Equals(drive));
                 if (driveCheckBox is not null)
                     driveCheckBox.IsSelected = true;
             }
         
-        foreach (var item in DrivesOnComputerCheckBoxs)
+        foreach (var item in DrivesOnComputerCheckBoxes)
         {
             item.PropertyChanged += Item_PropertyChanged;
         }
@@ -120,7 +120,7 @@ public class SettingsViewModel : BindableBase
             {
                 GoogleDriveAuthenticated = true;
                 GoogleDriveVerifiedEmail = GoogleDriveActions.UserInfo.Email;
-                VeifiedUserImage = GoogleDriveActions.UserInfo.Picture;
+                VerifiedUserImage = GoogleDriveActions.UserInfo.Picture;
             }
             else if (!GoogleDriveActions.IsAuthenticated()  && GoogleDriveActions.TokenResponse is not null)
             {
@@ -149,7 +149,7 @@ public class SettingsViewModel : BindableBase
 
     ~SettingsViewModel()
     {
-        foreach (var item in DrivesOnComputerCheckBoxs)
+        foreach (var item in DrivesOnComputerCheckBoxes)
         {
             item.PropertyChanged -= Item_PropertyChanged;
         }
@@ -426,13 +426,13 @@ public class SettingsViewModel : BindableBase
         }
     }
 
-    public string? _veifiedUserImage { get; set; }
-    public string? VeifiedUserImage
+    public string? _verifiedUserImage { get; set; }
+    public string? VerifiedUserImage
     {
-        get => _veifiedUserImage;
+        get => _verifiedUserImage;
         set
         {
-            _veifiedUserImage = value;
+            _verifiedUserImage = value;
             OnPropertyChanged();
         }
     }
@@ -558,10 +558,10 @@ public class SettingsViewModel : BindableBase
 
     public bool ScheduleRestores
     {
-        get => _schedulRestoress;
+        get => _scheduleRestores;
         set
         {
-            _schedulRestoress = value;
+            _scheduleRestores = value;
             OnPropertyChanged();
             Settings.Default.ScheduleRestores = value;
             Settings.Default.Save();
@@ -627,7 +627,7 @@ public class SettingsViewModel : BindableBase
         GoogleDriveActions.AuthenticateAndSetDriveService().Wait();
         GoogleDriveAuthenticated = GoogleDriveActions.IsAuthenticated();
         GoogleDriveVerifiedEmail = GoogleDriveActions.UserInfo.Email;
-        VeifiedUserImage = GoogleDriveActions.UserInfo.Picture;
+        VerifiedUserImage = GoogleDriveActions.UserInfo.Picture;
     }
 
     private async Task OneDriveAuthentication()
@@ -657,7 +657,7 @@ public class SettingsViewModel : BindableBase
         // The whole list is rewritten on any checkbox property change. With C and E ticked, this
         // stores "C:\,E:\". Unticking every drive stores an empty string, which the constructor
         // reads as all drives.
-        Settings.Default.DrivesToScanToFindInstalledGames = string.Join(',', DrivesOnComputerCheckBoxs.Where(d => d.IsSelected).Select(d => d.DriveInfo.Name).ToList());
+        Settings.Default.DrivesToScanToFindInstalledGames = string.Join(',', DrivesOnComputerCheckBoxes.Where(d => d.IsSelected).Select(d => d.DriveInfo.Name).ToList());
         Settings.Default.Save();
     }
     

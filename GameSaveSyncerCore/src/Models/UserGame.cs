@@ -22,7 +22,7 @@ namespace GameSaveSyncerCore.Models
         /// This is the backing field for BackupData; assign through the property so that the UI is
         /// notified.
         /// </summary>
-        private GameBackup _backupDataa;
+        private GameBackup _backupData;
 
         /// <summary>
         /// Represents the id of the item in this database.
@@ -89,10 +89,10 @@ namespace GameSaveSyncerCore.Models
         [BsonIgnore]
         public GameBackup BackupData
         {
-            get => _backupDataa;
+            get => _backupData;
             set
             {
-                _backupDataa = value;
+                _backupData = value;
                 OnPropertyChanged();
             }
         }
