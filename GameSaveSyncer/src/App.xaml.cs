@@ -93,10 +93,10 @@ namespace Game_Save_Syncer
             Log.Logger.Debug($"Application Starting...");
             
             GameViewModel gameViewModel = ServiceProvider.GetService<GameViewModel>();
-            GameView homeViewDependency = ServiceProvider.GetService<GameView>();
+            GameView gameViewDependency = ServiceProvider.GetService<GameView>();
             // The GameView instance is the container's singleton, so later lookups get it already
             // bound.
-            homeViewDependency.DataContext = gameViewModel;
+            gameViewDependency.DataContext = gameViewModel;
 
             CustomBackupsViewModel customBackupsViewModel = ServiceProvider.GetService<CustomBackupsViewModel>();
             CustomBackup customBackupViewDependency = ServiceProvider.GetService<CustomBackup>();

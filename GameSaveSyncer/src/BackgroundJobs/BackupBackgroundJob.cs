@@ -189,14 +189,14 @@ namespace Game_Save_Syncer.BackgroundJobs
                             continue;
                         }
                         string gamesBackupDirectory = string.Empty;
-                        string gameSaveInformation = string.Empty;
-                        string gameSaveLocationId = string.Empty;
+                        string gameDirectoryWithSaveId = string.Empty;
+                        string gameDirectoryWithTime = string.Empty;
                         // The timestamp follows the current culture's format. Slashes, spaces and
                         // colons become underscores so it can be used in a file name, and it is
                         // shared by the metadata and the zip name for this game.
                         var now = DateTime.Now.ToString().Replace("/", "_").Replace(" ", "_").Replace(":", "_");
 
-                        ProtocolOperations.GetBackupGameDirectoryInformationForGameBackups(userGame, now, out  gamesBackupDirectory, out gameSaveInformation, out gameSaveLocationId);
+                        ProtocolOperations.GetBackupGameDirectoryInformationForGameBackups(userGame, now, out  gamesBackupDirectory, out gameDirectoryWithSaveId, out gameDirectoryWithTime);
 
                         try
                         {
@@ -208,7 +208,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                                 {
                                     if (directoriesToSave[userDirectory].Count > 0)
                                     {
-                                        var gameSaveInformationJSON = ProtocolOperations.GetGameSaveInformationJSON(gameSaveInformation);
+                                        var gameSaveInformationJSON = ProtocolOperations.GetGameSaveInformationJSON(gameDirectoryWithSaveId);
                                         if (gameSaveInformationJSON != null && gameSaveInformationJSON.Count >= 1)
                                         {
 
@@ -242,12 +242,12 @@ namespace Game_Save_Syncer.BackgroundJobs
                                             };
                                             gameSaveInformationJSON.Add(newGameSaveInformation);
                                         }
-                                        GameSaveInformationJSON.SaveToFile(gameSaveInformationJSON, gameSaveInformation);
+                                        GameSaveInformationJSON.SaveToFile(gameSaveInformationJSON, gameDirectoryWithSaveId);
                                     }
                                 }
 
                                 Log.Information($"Copying files for game: {userGame.Game.Name} with save: {userGame.GameSaveLocation.SaveLocation}");
-                                await ProtocolOperations.SaveZipFile(userGame.UserExactSaveLocation, gameSaveLocationId, now + ".zip");
+                                await ProtocolOperations.SaveZipFile(userGame.UserExactSaveLocation, gameDirectoryWithTime, now + ".zip");
                                 Log.Information($"Finished copying files for game: {userGame.Game.Name} with save: {userGame.GameSaveLocation.SaveLocation}");
                             }
                             response.SuccesfullyBackupGames.Add(userGame);
@@ -261,7 +261,7 @@ namespace Game_Save_Syncer.BackgroundJobs
 
                         // Pruning runs after the inner try, so it also runs when the metadata or
                         // zip step failed for this game.
-                        await ProtocolOperations.DeleteGameSavesPastThreshold(gameSaveInformation);
+                        await ProtocolOperations.DeleteGameSavesPastThreshold(gameDirectoryWithSaveId);
 
 
 
@@ -326,7 +326,7 @@ namespace Game_Save_Syncer.BackgroundJobs
         private List<UserGame> GetLatestFromDuplicateGameSaves(List<UserGame> userGames)
         {
             //Gets most recently saved games for duplicate game saves
-            var remove = new List<UserGame>();
+            var gamesToKeep = new List<UserGame>();
             foreach (var userGame in userGames)
             {
                 var duplicatedSavedGames = userGames.Where(u => u.Game.Name == userGame.Game.Name && u.UserExactSaveLocation != userGame.UserExactSaveLocation).ToList();
@@ -350,17 +350,17 @@ namespace Game_Save_Syncer.BackgroundJobs
                     }
 
                     // Each older save points at the same newest one, which is kept once.
-                    if (new DirectoryInfo(userGame.UserExactSaveLocation).GetFiles().Select(f => f.LastWriteTime).DefaultIfEmpty().Max() < mostRecentDate && !remove.Contains(mostRecentGame))
+                    if (new DirectoryInfo(userGame.UserExactSaveLocation).GetFiles().Select(f => f.LastWriteTime).DefaultIfEmpty().Max() < mostRecentDate && !gamesToKeep.Contains(mostRecentGame))
                     {
-                        remove.Add(mostRecentGame);
+                        gamesToKeep.Add(mostRecentGame);
                     }
                 }
                 else
                 {
-                    remove.Add(userGame);
+                    gamesToKeep.Add(userGame);
                 }
             }
-            return remove;
+            return gamesToKeep;
         }
 
         public void backupCustomBackupLocations(bool isFromShutDown, List<CustomBackupLocation>? customBackupLocations = null)
@@ -387,8 +387,8 @@ namespace Game_Save_Syncer.BackgroundJobs
                             continue;
                         }
                         var now = DateTime.Now.ToString().Replace("/", "_").Replace(" ", "_").Replace(":", "_");
-                        string fileOrDirectoryToBackup = string.Empty;
-                        var customBackupLocationBackupLocationDirectory = ProtocolOperations.GetBackupGameDirectoryInformationForCustomBackups(customBackupLocation, now, out fileOrDirectoryToBackup);
+                        string directoryToCheckForThreshold = string.Empty;
+                        var zipName = ProtocolOperations.GetBackupGameDirectoryInformationForCustomBackups(customBackupLocation, now, out directoryToCheckForThreshold);
 
                         // A single file is zipped in memory under its own file name. Any other
                         // type is handed to SaveZipFile as a path.
@@ -412,18 +412,18 @@ namespace Game_Save_Syncer.BackgroundJobs
                                 // instead of from the end where writing stopped.
                                 ms.Position = 0;
 
-                                ProtocolOperations.SaveZipFileFromMemoryStream(ms, fileOrDirectoryToBackup, customBackupLocationBackupLocationDirectory).Wait();
+                                ProtocolOperations.SaveZipFileFromMemoryStream(ms, directoryToCheckForThreshold, zipName).Wait();
                                 ms.Dispose();
                             }
 
                         }
                         else
                         {
-                            ProtocolOperations.SaveZipFile(customBackupLocation.FileOrDirectoryToBackup, fileOrDirectoryToBackup, customBackupLocationBackupLocationDirectory).Wait();
+                            ProtocolOperations.SaveZipFile(customBackupLocation.FileOrDirectoryToBackup, directoryToCheckForThreshold, zipName).Wait();
                         }
                         // Wait blocks this thread until the save and the pruning finish, so
                         // locations are processed one after another.
-                        ProtocolOperations.DeleteGameSavesPastThreshold(fileOrDirectoryToBackup).Wait();
+                        ProtocolOperations.DeleteGameSavesPastThreshold(directoryToCheckForThreshold).Wait();
                     }
                  
                 }

@@ -153,8 +153,8 @@ namespace Game_Save_Syncer.BackgroundJobs
             }
 
             List<Platform> platforms = new List<Platform>() { Platform.Windows, Platform.PlayStation2, Platform.PlayStation3, Platform.WindowsPcGamePass, Platform.WindowsPcSteam, Platform.PlayStation5 };
-            var games2 = this._dbRepository.GetGamesForPlatform(platforms).ToList();
-            FindGamesByGameMasterDb(games2);
+            var platformGames = this._dbRepository.GetGamesForPlatform(platforms).ToList();
+            FindGamesByGameMasterDb(platformGames);
         }
 
         private void GetDirectories(string path, bool recursive)

@@ -30,12 +30,12 @@ namespace Game_Save_Syncer.BackgroundJobs
         {
             this.BackupBackgroundJob = backupBackgroundJob;
 
-            this.ProcessExitedBackgroundWorker.DoWork += processExitedBackgroundWorker;
+            this.ProcessExitedBackgroundWorker.DoWork += ProcessExitedBackgroundWorker_DoWork;
             this.ProcessExitedBackgroundWorker.WorkerSupportsCancellation = true;
             this.dbRepository = dbRepo;
         }
 
-        private void processExitedBackgroundWorker(object? sender, System.ComponentModel.DoWorkEventArgs e)
+        private void ProcessExitedBackgroundWorker_DoWork(object? sender, System.ComponentModel.DoWorkEventArgs e)
         {
             using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
             {
@@ -79,11 +79,11 @@ namespace Game_Save_Syncer.BackgroundJobs
                             return;
 
                         List<UserGame> usergames = this.dbRepository.GetUserGames();
-                        UserGame processToWatchForObject = usergames.FirstOrDefault(g => !string.IsNullOrEmpty(g.Game.ProcessName) && g.Game.ProcessName == processName);
+                        UserGame userGameToWatch = usergames.FirstOrDefault(g => !string.IsNullOrEmpty(g.Game.ProcessName) && g.Game.ProcessName == processName);
 
-                        if (processToWatchForObject != null)
+                        if (userGameToWatch != null)
                         {
-                            Log.Information("processStartEvent_EventArrived - Found process to watch for: " + processToWatchForObject.Game.Name);
+                            Log.Information("processStartEvent_EventArrived - Found process to watch for: " + userGameToWatch.Game.Name);
 
                             // The instance WMI reported is picked by its id among the processes
                             // with the matching name.
@@ -92,7 +92,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                             {
                                 // Without EnableRaisingEvents, Process.Exited never fires.
                                 processToWatchFor.EnableRaisingEvents = true;
-                                processToWatchFor.Exited += (s, eArgs) => Process_Exited(s, eArgs, processToWatchForObject);
+                                processToWatchFor.Exited += (s, eArgs) => Process_Exited(s, eArgs, userGameToWatch);
 
                                 lock (processToWatchForStopping)
                                     processToWatchForStopping.Add(processToWatchFor);

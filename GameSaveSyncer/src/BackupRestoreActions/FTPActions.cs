@@ -229,18 +229,18 @@ namespace Game_Save_Syncer.BackupRestoreActions
                         if (!string.IsNullOrWhiteSpace(directory))
                         {
                             //Download everything into temp extracted directory
-                            string fileDownload = tempExtractLocation.FullName + ftpLatestBackup.Name;
-                            DownloadFile(ftpLatestBackup, fileDownload);
-                            FileInfo downloadedZipped = new(fileDownload.Replace(".zip", ""));
+                            string downloadedZipPath = tempExtractLocation.FullName + ftpLatestBackup.Name;
+                            DownloadFile(ftpLatestBackup, downloadedZipPath);
+                            FileInfo extractDirectory = new(downloadedZipPath.Replace(".zip", ""));
 
-                            ZipFile.ExtractToDirectory(fileDownload, downloadedZipped.FullName);
+                            ZipFile.ExtractToDirectory(downloadedZipPath, extractDirectory.FullName);
 
                             //Copy contents of temp extracted location to
                             //user game location
-                            CopyFilesRecursively(downloadedZipped.FullName, directory);
+                            CopyFilesRecursively(extractDirectory.FullName, directory);
 
                             //Clean up temp download directory
-                            new FileInfo(fileDownload).Delete();
+                            new FileInfo(downloadedZipPath).Delete();
                             foreach (FileInfo file in tempExtractLocation.GetFiles())
                             {
                                 file.Delete();
@@ -265,7 +265,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
         #region Downloads
 
-        private static void DownloadFile(FtpListItem ftpLatestBackup, string directory)
+        private static void DownloadFile(FtpListItem ftpLatestBackup, string localFilePath)
         {
             FTPSettings ftpSettings = new FTPSettings();
 
@@ -274,7 +274,7 @@ namespace Game_Save_Syncer.BackupRestoreActions
             {
                 client.Connect();
 
-                client.DownloadFile(directory, ftpLatestBackup.FullName, FtpLocalExists.Resume, FtpVerify.Retry);
+                client.DownloadFile(localFilePath, ftpLatestBackup.FullName, FtpLocalExists.Resume, FtpVerify.Retry);
                 client.Disconnect();
             }
         }

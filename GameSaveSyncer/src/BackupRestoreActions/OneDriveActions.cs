@@ -167,16 +167,16 @@ namespace Game_Save_Syncer.BackupRestoreActions
             string fileName = "GameSaveOptions.json";
             List<GameSaveInformation> InformationToReturn = new List<GameSaveInformation>();
             // A folder without the options file yields an empty list, not null.
-            Item fileAlreadyExits = oneDriveClient.Drive.Items[directory].Children.Request().GetAsync().Result.FirstOrDefault(f => f.Name == fileName);
-            if (fileAlreadyExits is null)
+            Item optionsFile = oneDriveClient.Drive.Items[directory].Children.Request().GetAsync().Result.FirstOrDefault(f => f.Name == fileName);
+            if (optionsFile is null)
             {
                 return InformationToReturn;
             }
 
-            using (StreamReader t = new StreamReader(oneDriveClient.Drive.Items[fileAlreadyExits.Id].Content.Request().GetAsync().Result))
+            using (StreamReader reader = new StreamReader(oneDriveClient.Drive.Items[optionsFile.Id].Content.Request().GetAsync().Result))
             {
                 // Deserializing a JSON null here would return null.
-                InformationToReturn = JsonConvert.DeserializeObject<List<GameSaveInformation>>(t.ReadToEnd());
+                InformationToReturn = JsonConvert.DeserializeObject<List<GameSaveInformation>>(reader.ReadToEnd());
             }
 
             return InformationToReturn;
@@ -200,31 +200,31 @@ namespace Game_Save_Syncer.BackupRestoreActions
 
             UserGameOption userGameOptions = UserGameOptionJson.GetUserGameOptions(null, game.Game.Id);
             // The save folder is made when it is missing, so a new machine gets the backup too.
-            FileInfo[] localpath = Directory.CreateDirectory(game.UserExactSaveLocation).GetFiles();
-            Item rootId = oneDriveClient.Drive.Items[latestBackupId].Request().GetAsync().Result;
+            FileInfo[] currentFilesInDir = Directory.CreateDirectory(game.UserExactSaveLocation).GetFiles();
+            Item latestBackupItem = oneDriveClient.Drive.Items[latestBackupId].Request().GetAsync().Result;
             // A restore is skipped only when all three values are present, the backup was modified
             // before the last recorded restore (compared in UTC), and the save folder already
             // holds at least one file. If no restore time has been recorded, the backup is always
             // restored.
-            if (rootId != null && rootId.LastModifiedDateTime.HasValue && userGameOptions.LastTimeBackupWasRestoredInUTC != null)
+            if (latestBackupItem != null && latestBackupItem.LastModifiedDateTime.HasValue && userGameOptions.LastTimeBackupWasRestoredInUTC != null)
             {
                 // An empty local save folder always gets restored, even when the backup is older
                 // than the last restore.
-                if (rootId.LastModifiedDateTime.Value.UtcDateTime < userGameOptions.LastTimeBackupWasRestoredInUTC && localpath.Count() >= 1)
+                if (latestBackupItem.LastModifiedDateTime.Value.UtcDateTime < userGameOptions.LastTimeBackupWasRestoredInUTC && currentFilesInDir.Count() >= 1)
                 {
                     return;
                 }
             }
 
 
-            using Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
+            using Stream backupContent = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
             // The temp zip is named after the drive item Id, so each backup gets its own file name
             // under local application data.
             FileInfo zipPath = new FileInfo(Constants.TMPDirectory + "\\tmpExtractions\\" + latestBackupId + ".zip");
             Log.Information($"Succesfully downloaded file from one drive into memory");
             using (FileStream fileStream = new FileStream(zipPath.FullName, FileMode.Create, FileAccess.ReadWrite))
             {
-                localTopDirectory.CopyTo(fileStream);
+                backupContent.CopyTo(fileStream);
             }
             Log.Information("Saving one drive file to disk...");
 
@@ -267,11 +267,11 @@ namespace Game_Save_Syncer.BackupRestoreActions
             {
                 using (var sw = new StreamWriter(stream))
                 {
-                    using (var jreader = new JsonTextWriter(sw))
+                    using (var jsonWriter = new JsonTextWriter(sw))
                     {
                         JsonSerializer serializer = new JsonSerializer();
-                        serializer.Serialize(jreader, gameSaveInformation);
-                        jreader.Flush();
+                        serializer.Serialize(jsonWriter, gameSaveInformation);
+                        jsonWriter.Flush();
                         sw.Flush();
                         // The writers are flushed and the stream is rewound before uploading.
                         // Otherwise the upload would start at the end of the stream and send
@@ -323,10 +323,10 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 return string.Empty;
             }
 
-            Item user = rootChildren.FirstOrDefault(f => f.Name == directoryName);
-            if (user != null)
+            Item matchingChild = rootChildren.FirstOrDefault(f => f.Name == directoryName);
+            if (matchingChild != null)
             {
-                return user.Id;
+                return matchingChild.Id;
             }
 
             return string.Empty;
@@ -335,10 +335,10 @@ namespace Game_Save_Syncer.BackupRestoreActions
         {
             // Reuses an existing folder with the same name, so repeated calls never create
             // duplicates.
-            string directoryAlreadyExists = await GetDirectoryByParentAndName(parent, directoryName);
-            if (!string.IsNullOrWhiteSpace(directoryAlreadyExists))
+            string existingFolderId = await GetDirectoryByParentAndName(parent, directoryName);
+            if (!string.IsNullOrWhiteSpace(existingFolderId))
             {
-                return directoryAlreadyExists;
+                return existingFolderId;
             }
 
             // An empty parent creates the folder at the drive root.
@@ -455,12 +455,12 @@ namespace Game_Save_Syncer.BackupRestoreActions
                 return;
             }
 
-            using Stream localTopDirectory = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
+            using Stream backupContent = oneDriveClient.Drive.Items[latestBackupId].Content.Request().GetAsync().Result;
             FileInfo zipPath = new FileInfo(Constants.TMPDirectory + "\\tmpExtractions\\" + latestBackupId + ".zip");
             Log.Information($"Succesfully downloaded file from one drive into memory");
             using (FileStream fileStream = new FileStream(zipPath.FullName, FileMode.Create, FileAccess.ReadWrite))
             {
-                localTopDirectory.CopyTo(fileStream);
+                backupContent.CopyTo(fileStream);
             }
             Log.Information("Saving one drive file to disk...");
 

@@ -78,8 +78,8 @@ public sealed class ProtocolOperations : IProtocolOperations
                 // top-down: backup root, then "Custom Backups", then the backup's name. The
                 // folders are made on every lookup, so the latest backup is read from a folder
                 // that always exists, even an empty one.
-                var backup = OneDriveActions.CreateFolder("", Game_Save_Syncer.Properties.Settings.Default.BackupLocation).Result;
-                var parentFolder = OneDriveActions.CreateFolder(backup, "Custom Backups").Result;
+                var backupRootId = OneDriveActions.CreateFolder("", Game_Save_Syncer.Properties.Settings.Default.BackupLocation).Result;
+                var parentFolder = OneDriveActions.CreateFolder(backupRootId, "Custom Backups").Result;
                 parentFolder = OneDriveActions.CreateFolder(parentFolder, name).Result;
                 latestBackup = OneDriveActions.GetLatestBackup(parentFolder);
                 break;
@@ -174,8 +174,8 @@ public sealed class ProtocolOperations : IProtocolOperations
                 // The game name goes through the same replacement used when backups are written.
                 // Otherwise the lookup would point at a different folder from the one the upload
                 // used.
-                var gameNameWithSpecialCharacters = DirectoryExtractor.ReplaceSpecialCharactersInFolderName(gameName);
-                string parentGameLocation = CreateDirectory(parent, gameNameWithSpecialCharacters);
+                var gameFolderName = DirectoryExtractor.ReplaceSpecialCharactersInFolderName(gameName);
+                string parentGameLocation = CreateDirectory(parent, gameFolderName);
                 string subfolder = CreateDirectory(parentGameLocation, gameSaveId);
 
                 return OneDriveActions.GetLatestBackup(subfolder);
@@ -443,8 +443,8 @@ public sealed class ProtocolOperations : IProtocolOperations
                     Log.Error("Could not create parent folder in google drive. Please make sure you are authenticated and gave Game Save Syncer correct permissions");
                     throw new Exception("Could not create parent folder in google drive. Please make sure you are authenticated and gave Game Save Syncer correct permissions");
                 }
-                var gameNameWithSpecialCharacters = DirectoryExtractor.ReplaceSpecialCharactersInFolderName(userGame.Game.Name);
-                gameDir = this.CreateDirectory(gameSaveSyncerDirectory, gameNameWithSpecialCharacters);
+                var gameFolderName = DirectoryExtractor.ReplaceSpecialCharactersInFolderName(userGame.Game.Name);
+                gameDir = this.CreateDirectory(gameSaveSyncerDirectory, gameFolderName);
                 gameDirWithSaveId = this.CreateDirectory(gameDir, userGame.SaveLocationId.ToString());
                 gameDirectoryWithTime = gameDirWithSaveId;
                 break;
@@ -455,8 +455,8 @@ public sealed class ProtocolOperations : IProtocolOperations
                     Log.Error("Could not create parent folder in one drive. Please make sure you are authenticated and gave Game Save Syncer correct permissions");
                     throw new Exception("Could not create parent folder in one drive. Please make sure you are authenticated and gave Game Save Syncer correct permissions");
                 }
-                var gameNameWithSpecialCharactersForOneDrive = DirectoryExtractor.ReplaceSpecialCharactersInFolderName(userGame.Game.Name);
-                gameDir = this.CreateDirectory(currentBackupLocation, gameNameWithSpecialCharactersForOneDrive);
+                var oneDriveGameFolderName = DirectoryExtractor.ReplaceSpecialCharactersInFolderName(userGame.Game.Name);
+                gameDir = this.CreateDirectory(currentBackupLocation, oneDriveGameFolderName);
                 gameDirWithSaveId = this.CreateDirectory(gameDir, userGame.SaveLocationId.ToString());
                 gameDirectoryWithTime = gameDirWithSaveId;
                 break;

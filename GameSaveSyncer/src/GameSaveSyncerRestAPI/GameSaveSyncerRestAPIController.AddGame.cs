@@ -26,7 +26,7 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
         /// </summary>
         public static async Task<Game?> AddGame(Game game)
         {
-            Game? query = null;
+            Game? addedGame = null;
             try
             {
                 // The endpoint name is appended to baseUrl and GameUrl, so the final path is
@@ -46,7 +46,7 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
                     // Blocks on the content stream with Result inside an async method; a read
                     // failure here is still caught by the catch below.
                     using StreamReader reader = new StreamReader(response.Content.ReadAsStreamAsync().Result);
-                    query = JsonConvert.DeserializeObject<Game>(reader.ReadToEnd());
+                    addedGame = JsonConvert.DeserializeObject<Game>(reader.ReadToEnd());
                 }
                 else
                     Console.WriteLine("Adding game failed");
@@ -56,7 +56,7 @@ namespace Game_Save_Syncer.GameSaveSyncerRestAPI
                 Console.WriteLine(e.Message);
             }
 
-            return query;
+            return addedGame;
         }
     }
 }

@@ -17,18 +17,18 @@ public static class CustomBackupJSON
     /// Replaces the entry with the same Id, or adds the location when there is none; the whole list
     /// is rewritten either way.
     /// </summary>
-    public static void SaveToFile(CustomBackupLocation newCustomBackupLocations)
+    public static void SaveToFile(CustomBackupLocation newCustomBackupLocation)
     {
         // A file that cannot be read throws here, so it is not replaced by the new entry alone.
-        var currentUserGameOptions = ReadJsonFile(throwOnError: true);
-        var cmb = currentUserGameOptions.FirstOrDefault(c => c.Id == newCustomBackupLocations.Id);
-        if (cmb != null)
+        var currentCustomBackupLocations = ReadJsonFile(throwOnError: true);
+        var existing = currentCustomBackupLocations.FirstOrDefault(c => c.Id == newCustomBackupLocation.Id);
+        if (existing != null)
         {
-            currentUserGameOptions[currentUserGameOptions.IndexOf(cmb)] = newCustomBackupLocations;
+            currentCustomBackupLocations[currentCustomBackupLocations.IndexOf(existing)] = newCustomBackupLocation;
         }
         else
         {
-            currentUserGameOptions.Add(newCustomBackupLocations);
+            currentCustomBackupLocations.Add(newCustomBackupLocation);
         }
 
         // File.CreateText truncates the existing file, so the list read above must be complete
@@ -36,7 +36,7 @@ public static class CustomBackupJSON
         using (StreamWriter file = File.CreateText(FileLocation))
         {
             Newtonsoft.Json.JsonSerializer serializer = new();
-            serializer.Serialize(file, currentUserGameOptions);
+            serializer.Serialize(file, currentCustomBackupLocations);
         }
     }
 
@@ -58,16 +58,16 @@ public static class CustomBackupJSON
     /// </summary>
     public static ObservableCollection<CustomBackupLocation> ReadJsonFile(bool throwOnError = false)
     {
-        var userGameOptions = new ObservableCollection<CustomBackupLocation>();
+        var customBackupLocations = new ObservableCollection<CustomBackupLocation>();
         try
         {
             if (!File.Exists(FileLocation))
             {
-                return userGameOptions;
+                return customBackupLocations;
             }
 
             // DeserializeObject returns null for an empty file or one holding only "null".
-            userGameOptions = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<CustomBackupLocation>>(File.ReadAllText(FileLocation)) ?? userGameOptions;
+            customBackupLocations = Newtonsoft.Json.JsonConvert.DeserializeObject<ObservableCollection<CustomBackupLocation>>(File.ReadAllText(FileLocation)) ?? customBackupLocations;
         }
         catch
         {
@@ -75,6 +75,6 @@ public static class CustomBackupJSON
             if (throwOnError)
                 throw;
         }
-        return userGameOptions;
+        return customBackupLocations;
     }
 }

@@ -176,8 +176,8 @@ public static class DirectoryExtractor
             validDirectory.Contains(".dat", StringComparison.CurrentCultureIgnoreCase) ||
             validDirectory.Contains(".xml", StringComparison.CurrentCultureIgnoreCase))
         {
-            int indexOfJson = validDirectory.LastIndexOf("\\");
-            validDirectory = validDirectory.Substring(0, indexOfJson);
+            int lastSeparatorIndex = validDirectory.LastIndexOf("\\");
+            validDirectory = validDirectory.Substring(0, lastSeparatorIndex);
         }
 
         if (string.IsNullOrWhiteSpace(validDirectory))

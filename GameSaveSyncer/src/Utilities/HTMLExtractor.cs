@@ -502,13 +502,13 @@ namespace Game_Save_Syncer.Utilities
 
                 var url = $"https://sync-server.example/recentlyUpdatedManualGames/{querystring}";
 
-                using var client2 = new HttpClient();
-                client2.BaseAddress = new Uri(url);
-                client2.Timeout = TimeSpan.FromMinutes(1);
-                using var x = await client2.GetAsync(url);
-                var stream = x.Content.ReadAsStreamAsync();
-                using var txt = new StreamReader(stream.Result);
-                var result = txt.ReadToEnd();
+                using var client = new HttpClient();
+                client.BaseAddress = new Uri(url);
+                client.Timeout = TimeSpan.FromMinutes(1);
+                using var response = await client.GetAsync(url);
+                var stream = response.Content.ReadAsStreamAsync();
+                using var reader = new StreamReader(stream.Result);
+                var result = reader.ReadToEnd();
 
 
                 var games = JsonConvert.DeserializeObject<List<Game>>(result);

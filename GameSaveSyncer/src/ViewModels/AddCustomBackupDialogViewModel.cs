@@ -122,12 +122,12 @@ namespace Game_Save_Syncer.ViewModels
                     AddResultsToCorrectProperty(fileDialog.FileName, backupParameter);
                     // Reactivates the dialog only if it is registered with the service provider; a
                     // null lookup is skipped without error.
-                    var service = App.ServiceProvider.GetService(typeof(AddCustomBackupDialog)) as AddCustomBackupDialog;
+                    var dialog = App.ServiceProvider.GetService(typeof(AddCustomBackupDialog)) as AddCustomBackupDialog;
 
-                    if (service != null)
+                    if (dialog != null)
                     {
-                        service.BringIntoView();
-                        service.Focus();
+                        dialog.BringIntoView();
+                        dialog.Focus();
                     }
                 }
             }
@@ -143,12 +143,12 @@ namespace Game_Save_Syncer.ViewModels
                 if (fbd.ShowDialog() == DialogResult.OK)
                 {
                     AddResultsToCorrectProperty(fbd.SelectedPath, backupParameter);
-                    var service = App.ServiceProvider.GetService(typeof(AddCustomBackupDialog)) as AddCustomBackupDialog;
+                    var dialog = App.ServiceProvider.GetService(typeof(AddCustomBackupDialog)) as AddCustomBackupDialog;
                     
-                    if(service != null)
+                    if(dialog != null)
                     {
-                        service.BringIntoView();
-                        service.Focus();
+                        dialog.BringIntoView();
+                        dialog.Focus();
                     }
                    
                 }

@@ -56,11 +56,11 @@ namespace GameSaveSyncerCore.Models
         /// Used when comparing save locations. (If exact user save location is equal to the template save location).
         /// Must only check if save locations are the same.
         /// </summary>
-        public bool IsEqual(GameSaveLocation x2)
+        public bool IsEqual(GameSaveLocation other)
         {
             // A case-sensitive, ordinal comparison of SaveLocation only, so paths that differ only
-            // in letter case or slashes are treated as different. It throws when x2 is null.
-            return SaveLocation.Equals(x2.SaveLocation);
+            // in letter case or slashes are treated as different. It throws when other is null.
+            return SaveLocation.Equals(other.SaveLocation);
         }
     }
 }
