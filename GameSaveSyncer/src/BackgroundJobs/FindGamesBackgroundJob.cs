@@ -171,7 +171,7 @@ namespace Game_Save_Syncer.BackgroundJobs
                         GetDirectories(directory, recursive);
                     }
                 }
-                catch (UnauthorizedAccessException unAuthTclose)
+                catch (UnauthorizedAccessException)
                 {
                     Console.WriteLine(string.Format("You don't have permission to view subdirectories of {0}", path));
                 }

@@ -223,13 +223,13 @@ namespace Game_Save_Syncer.BackupRestoreActions
             return ListFiles($"'{Escape(folder)}' in parents and trashed = false");
         }
 
-        public FileList GetFilesByTypeInDirectoryFrom(string fileId, string orderby, string mimeType = "application/zip")
+        public FileList GetFilesByTypeInDirectoryFrom(string folderId, string orderby, string mimeType = "application/zip")
         {
-            if (Service() == null || string.IsNullOrWhiteSpace(fileId))
+            if (Service() == null || string.IsNullOrWhiteSpace(folderId))
             {
                 return EmptyList();
             }
-            return ListFiles($"'{Escape(fileId)}' in parents and mimeType = '{Escape(mimeType)}' and trashed = false", orderby);
+            return ListFiles($"'{Escape(folderId)}' in parents and mimeType = '{Escape(mimeType)}' and trashed = false", orderby);
         }
 
         // Unused: names repeat across the drive (a game and a custom backup may share one), so

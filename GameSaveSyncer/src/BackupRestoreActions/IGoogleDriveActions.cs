@@ -51,9 +51,9 @@ namespace Game_Save_Syncer.BackupRestoreActions
         FileList GetFilesInFolder(string folder);
 
         /// <summary>
-        /// fileId names the parent folder and orderby is passed on as the Drive sort order. Only
+        /// folderId is the parent folder and orderby is passed on as the Drive sort order. Only
         /// zip files are returned by default.
         /// </summary>
-        FileList GetFilesByTypeInDirectoryFrom(string fileId, string orderby, string mimeType = "application/zip");
+        FileList GetFilesByTypeInDirectoryFrom(string folderId, string orderby, string mimeType = "application/zip");
     }
 }
